@@ -1,0 +1,22 @@
+using System.Json;
+
+namespace TALDANIA;
+
+/// <summary>
+/// Device details for analytics; FromJson reads nothing from the JSON, so all fields keep defaults.
+/// </summary>
+public class DeviceInfo {
+
+    public static DeviceInfo FromJson(JsonObject deviceInfo) {
+        var obj = new DeviceInfo {
+            
+        };
+        return obj;
+    }
+
+    public string Identifier { get; set; }
+    public string Model { get; set; }
+    public double ScreenWidth { get; set; }
+    public double ScreenHeight { get; set; }
+    public double ScreenDpi { get; set; }
+}

@@ -1,0 +1,11 @@
+namespace TALDANIA.Droid.Adapters
+{
+    /// <summary>
+    /// Colour theme for tag display.
+    /// </summary>
+    public enum TagThemeType
+    {
+        DARK,
+        LIGHT,
+    }
+}

@@ -1,0 +1,11 @@
+namespace TALDANIA.Droid.Fragments.MixTapeFragments
+{
+    /// <summary>
+    /// Kinds of content listed on the discover screen.
+    /// </summary>
+    public enum DiscoverType
+    {
+        Investigations,
+        Playlists
+    }
+}
