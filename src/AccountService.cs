@@ -112,7 +112,7 @@ namespace TALDANIA
         {
             var path = "listener_token";
 
-            return HttpPostRequest(path).Select(content => {
+            return HttpPostRequest(path, null).Select(content => {
                 var json = JsonValue.Parse(content) as JsonObject;
                 var token = TALDANIA.Token.FromJson(json);
                 // Unlike the sign-in methods, this passes the token to UpdateToken even when it is

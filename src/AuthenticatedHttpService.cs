@@ -164,10 +164,10 @@ public class AuthenticatedHttpService
 				postContent = new StringContent(body.ToString(), Encoding.UTF8, "application/json");
 			}
            
-			// Waits for the latest auth state and for network status other than None; Take(1) then
+			// Waits for the latest auth state and for a reachable network; Take(1) then
 			// sends a single request even if the token or network changes later.
 			return AuthHeader()
-				.CombineLatest(DeviceService.NetworkStatus.DistinctUntilChanged().Where(status => status != NetworkStatus.None), 
+				.CombineLatest(DeviceService.NetworkStatus.DistinctUntilChanged().Where(status => status != NetworkStatus.NotReachable), 
 					(authenticated, _) =>  authenticated )
 				.Take(1)
 				.Select(authenticated => putInstead ? Observable.FromAsync(() => HttpClient.PutAsync(requestUri, postContent) ) : 
@@ -201,7 +201,7 @@ public class AuthenticatedHttpService
 		{
             System.IO.Stream stream = null;
             return AuthHeader()
-				.CombineLatest(DeviceService.NetworkStatus.DistinctUntilChanged().Where(status => status != NetworkStatus.None),
+				.CombineLatest(DeviceService.NetworkStatus.DistinctUntilChanged().Where(status => status != NetworkStatus.NotReachable),
 					(authenticated, _) => authenticated)
 				.Take(1)
 				.Select(authenticated => {
@@ -255,7 +255,7 @@ public class AuthenticatedHttpService
 		public IObservable<string> HttpGetRequest(string requestUri, bool deleteInstead = false)
 		{
 			return AuthHeader()
-				     .CombineLatest(DeviceService.NetworkStatus.DistinctUntilChanged().Where(status => status != NetworkStatus.None), 
+				     .CombineLatest(DeviceService.NetworkStatus.DistinctUntilChanged().Where(status => status != NetworkStatus.NotReachable), 
 					     (authenticated, _) => authenticated )
 				     .Select(authenticated => deleteInstead ? Observable.FromAsync(() => HttpClient.DeleteAsync(requestUri)) : 
                           Observable.FromAsync(() => HttpClient.GetAsync(requestUri)))

@@ -3,9 +3,9 @@ using System.Json;
 
 namespace TALDANIA
 {
-    public class JsonHelper
+    public static class JsonHelper
     {
-        public static JsonValue ValueForKey(JsonObject json, string key)
+        public static JsonValue ValueForKey(this JsonObject json, string key)
         {
             JsonValue value = null;
             // Returns null when the key is absent. A key that is present but holds JSON null also

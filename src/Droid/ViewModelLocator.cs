@@ -1,7 +1,7 @@
 using TALDANIA.ViewModel;
 using GalaSoft.MvvmLight.Ioc;
 using TALDANIA.Droid.Services;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 using System.Net.Http;
 using System;
 

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Net.Http;
 using System.Reactive.Subjects;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 
 namespace TALDANIA.ViewModel
 {

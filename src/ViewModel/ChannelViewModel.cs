@@ -109,7 +109,7 @@ namespace TALDANIA.ViewModel
 
 		public void PlayNow()
 		{
-			Player.PlayChannel(includeAds: false, playImmediately: true);
+			Player.PlayChannel(paused: false, prerollAd: false);
 		}
 
 		public void Pause()

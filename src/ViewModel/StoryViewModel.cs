@@ -279,7 +279,7 @@ namespace TALDANIA.ViewModel
 
 		public void PlayNow()
 		{
-			Player.PlayStory(Story.Value, keepCurrent: false, playOnLoad: true);
+			Player.PlayStory(Story.Value, paused: false);
 		}
 
 		public void Pause()
