@@ -5,7 +5,6 @@ using Android.Graphics.Drawables;
 using Android.Support.V7.Widget;
 using Android.Views;
 using Android.Widget;
-using TALDANIA.Model;
 using TALDANIA.ViewModel;
 using Rx.Xamarin.Android.Core;
 using TALDANIA.Droid.UI_Helpers;

@@ -435,8 +435,8 @@ namespace TALDANIA.Droid
         {
             PlayerViewModel player = ViewModelLocator.SharedInstance.Player;
             // Take(1) reads the current playing state once, so each tap toggles exactly once. If
-            // the default channel is playing, the tap pauses it. Otherwise it prepends the channel
-            // to the queue and opens the queue.
+            // the default channel is playing, the tap pauses it. Otherwise it plays the channel,
+            // after a pre-roll ad, and opens the queue.
             DisposeBag.Add(
                 player.IsPlayingDefaultChannel()
                       .ObserveOn(Rx.Xamarin.Android.Core.AndroidSchedulers.MainThread())
@@ -449,7 +449,7 @@ namespace TALDANIA.Droid
                     }
                     else
                     {
-                        player.PlayChannel(toggleLive: false, prepend: true);
+                        player.PlayChannel(paused: false, prerollAd: true);
 
                         this.OpenMyQueue();
                     }

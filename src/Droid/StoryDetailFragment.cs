@@ -272,10 +272,7 @@ namespace TALDANIA.Droid
 				         .Select(asset => asset.Caption)
 				         .Subscribe(featuredImageCaption =>
 				        {
-							// The caption text is written into captionAuthor here, and the
-							// provider is written into caption in the block below. Each block
-							// writes to the other view.
-							TextViewDisplayHelper.BindStringToTextView(viewHolder.captionAuthor, featuredImageCaption, ViewStates.Gone);
+							TextViewDisplayHelper.BindStringToTextView(viewHolder.caption, featuredImageCaption, ViewStates.Gone);
 				        })
 				        );
 			}
@@ -289,7 +286,7 @@ namespace TALDANIA.Droid
 				         .Select(asset => asset.Provider)
 				         .Subscribe(featuredImageProducer =>
 				        {
-							TextViewDisplayHelper.BindStringToTextView(viewHolder.caption, featuredImageProducer);
+							TextViewDisplayHelper.BindStringToTextView(viewHolder.captionAuthor, featuredImageProducer);
 				        })
 				        );
 			}

@@ -37,7 +37,7 @@ namespace TALDANIA.Droid
         {
             // Points ServiceLocator.Current at SimpleIoc.Default, so code that resolves through
             // the common locator gets these same registrations.
-            ServiceLocator.SetLocatorProvider(() => SimpleIoc.Default);
+            ServiceLocator.SetLocatorProvider(() => new SimpleIocServiceLocator());
 
             // A HttpClient registered earlier is kept, and this constructor does not add a second
             // one.

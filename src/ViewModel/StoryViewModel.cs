@@ -144,11 +144,10 @@ namespace TALDANIA.ViewModel
 			{
 				return Story.Select(story => {
 					// Splits the total into whole minutes and leftover seconds, e.g. 185 seconds
-					// gives 3 minutes and 5 seconds. Seconds are not zero-padded, so this prints
-					// "3:5", not "3:05".
+					// gives 3 minutes and 5 seconds, printed "3:05".
 					var seconds = story.PrimaryAudio.DurationInSeconds % 60;
 					var minutes = (story.PrimaryAudio.DurationInSeconds - seconds) / 60;
-					return string.Format("{0}:{1}", minutes, seconds);
+					return string.Format("{0}:{1:00}", minutes, seconds);
 				});
 			}
 		}

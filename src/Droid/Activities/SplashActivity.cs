@@ -8,7 +8,6 @@ using System.Reactive.Linq;
 using Rx.Xamarin.Android.Core;
 using System.Reactive.Disposables;
 using GalaSoft.MvvmLight.Ioc;
-using TALDANIA.Helpers;
 using Android.Views;
 using Android.Widget;
 using Android.Support.V4.App;

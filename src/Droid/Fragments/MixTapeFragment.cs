@@ -17,7 +17,7 @@ namespace TALDANIA.Droid.Fragments
 		public override void OnStart()
 		{
 			base.OnStart();
-			(Activity as Views.HomeContentActivity).SetActionBarText("TALDANIA Recommends");
+			(Activity as HomeContentActivity).SetActionBarText("TALDANIA Recommends");
 		}
 
 		public override View OnCreateView(LayoutInflater inflater, ViewGroup container,Bundle savedInstanceState)

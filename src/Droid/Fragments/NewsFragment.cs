@@ -49,7 +49,7 @@ namespace TALDANIA.Droid.Fragments
 
 		public override View OnCreateView(LayoutInflater inflater, ViewGroup container,Bundle savedInstanceState)
 		{
-            (Activity as Views.HomeContentActivity).SetActionBarText("News");
+            (Activity as HomeContentActivity).SetActionBarText("News");
 			var view = inflater.Inflate(Resource.Layout.fragment_stories,container,false);
 			return view;
 		}
@@ -161,7 +161,7 @@ namespace TALDANIA.Droid.Fragments
 				News.PresentStoryDetail.Subscribe(story => {
 					// Assumes the fragment is hosted by HomeContentActivity; any other host makes
 					// activity null here.
-					var activity = this.Context as Views.HomeContentActivity;
+					var activity = this.Context as HomeContentActivity;
 					activity.PushFragment(new StoryDetailFragment(story),"StoryDetail");
 				})
 			);

@@ -28,7 +28,7 @@ namespace TALDANIA.Droid.Fragments
 		public override void OnResume()
 		{
 			base.OnResume();
-			(Activity as Views.HomeContentActivity).SetActionBarText("Podcasts");
+			(Activity as HomeContentActivity).SetActionBarText("Podcasts");
 		}
 		public override View OnCreateView(LayoutInflater inflater, ViewGroup container,Bundle savedInstanceState)
 		{

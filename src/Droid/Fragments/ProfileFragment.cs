@@ -45,6 +45,7 @@ namespace TALDANIA.Droid.Fragments
             adapter.AddFragment(new Fragments.ProfileTabFragments.SubscriptionsFragment(), "SUBSCRIPTIONS");
             adapter.AddFragment(new Fragments.ProfileTabFragments.PreferencesFragment(), "PREFERENCES");
             viewPager.Adapter = adapter;
+            viewPager.AddOnPageChangeListener(new ProfilePageChangeListener(new BaseFragment[] { adapter.GetItem(0) as BaseFragment, adapter.GetItem(1) as BaseFragment }));
             tabLayout.SetupWithViewPager(viewPager);
 
             // The address list is read on each tap rather than once, so a changed setting is
@@ -61,7 +62,7 @@ namespace TALDANIA.Droid.Fragments
 			this.BindData();
 
             if (Context != null)
-				(Context as Views.HomeContentActivity).SetActionBarText("Profile");
+				(Context as HomeContentActivity).SetActionBarText("Profile");
 
             return view;
 		}

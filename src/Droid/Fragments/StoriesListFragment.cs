@@ -82,7 +82,7 @@ namespace TALDANIA.Droid.Fragments
             DisposeBag.Add(
                 tag.Name.ObserveOn(AndroidSchedulers.MainThread()).Subscribe(name => {
 					// Assumes HomeContentActivity is the host, as in the other fragments.
-					var activity = this.Context as Views.HomeContentActivity;
+					var activity = this.Context as HomeContentActivity;
 					activity.SetActionBarText(name);
                 })
             );

@@ -123,6 +123,7 @@ namespace TALDANIA.Droid.MainActivities
 
 
             viewPager.Adapter = adapter;
+            viewPager.AddOnPageChangeListener(pageChangeListener = new RelatedContentOnPageChange(pages));
 
             // Tabs take their titles from the adapter, so the strings passed to AddFragment are
             // the labels shown.

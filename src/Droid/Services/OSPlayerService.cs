@@ -68,7 +68,7 @@ namespace TALDANIA.Droid.Services
             SessionCallback = new MediaSessionCallback
             {
                 OnPlayImpl = () => { Player?.Play(); },
-                OnSeekToImpl = pos => { Player?.SeekToPosition(pos); },
+                OnSeekToImpl = pos => { Player?.SeekToTime(pos / 1000.0); },
                 OnPauseImpl = () => { Player?.Pause(); },
                 OnStopImpl = () => { Player?.Pause(); NotificationBuilder = null; },
                 OnSkipToNextImpl = () => { Player?.NextStory(); },
@@ -189,7 +189,7 @@ namespace TALDANIA.Droid.Services
 
                         if (length.TotalSeconds > 0)
                         {
-                            duration = (long)length.TotalMilliseconds * (long)position;
+                            duration = (long)(length.TotalMilliseconds * position);
                         }
 
                         PlaybackStateBuilder
@@ -249,7 +249,7 @@ namespace TALDANIA.Droid.Services
                     {
                         if (story != null)
                         {
-                            player.PlayStory(story, playNow: true, allowBackgroundPlay: true);
+                            player.PlayStory(story, paused: false);
                             return Observable.Return(false);
                         }
                         return Observable.Return(true);
@@ -261,7 +261,7 @@ namespace TALDANIA.Droid.Services
                     {
                         if (playingChannel)
                         {
-                            player.PlayChannel(playingChannel);
+                            player.PlayChannel(paused: false);
                         }
                     })
             );

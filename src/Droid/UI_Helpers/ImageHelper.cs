@@ -3,9 +3,9 @@ using Android.Content;
 
 namespace TALDANIA.Droid.UI_Helpers
 {
-    public class ImageHelper
+    public static class ImageHelper
     {
-        public static string ImageUrlFromAsset(Asset asset, int width, int height = 0)
+        public static string ImageUrlFromAsset(this Asset asset, int width, int height = 0)
         {
             // Missing or empty sources yield null rather than an address.
             if (asset == null || asset.Src == null || asset.Src.Length == 0)

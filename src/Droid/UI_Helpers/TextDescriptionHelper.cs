@@ -1,16 +1,12 @@
 namespace TALDANIA.Droid.UI_Helpers
 {
-    public class TextDescriptionHelper
+    public static class TextDescriptionHelper
     {
-        public TextDescriptionHelper()
-        {
-        }
-
         /// <summary>
         /// A null string throws. Text of 300 characters or more gets a toggle, so 299 characters do
         /// not and 300 do.
         /// </summary>
-        public static bool NeedsToggle(string text)
+        public static bool NeedsToggle(this string text)
         {
             if (text.Length < 300 )
             {

@@ -1,4 +1,3 @@
-using TALDANIA.Droid.Player;
 using TALDANIA.Droid.UI_Helpers;
 using Android.Widget;
 using Android.Graphics;

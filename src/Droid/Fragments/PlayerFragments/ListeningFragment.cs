@@ -310,9 +310,8 @@ namespace TALDANIA.Droid.Fragments.PlayerFragments
 
 
         void ClearQueueClick(object o, EventArgs ea) {
-            // Playlist is not limited with Take(1), so every later playlist emission clears the
-            // queue again for as long as the bag lives.
-            DisposeBag.Add(listening.Playlist.Subscribe(playlist => {
+            // Take(1) clears the playlist once, so later queue changes are kept.
+            DisposeBag.Add(listening.Playlist.Take(1).Subscribe(playlist => {
                 DisposeBag.Add(playlist.RemoveAllStories().Subscribe());
             }));
         }

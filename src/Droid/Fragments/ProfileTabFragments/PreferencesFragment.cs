@@ -1,4 +1,5 @@
 using System;
+using System.Reactive.Linq;
 using Android.Content;
 using Android.Content.PM;
 using Android.Graphics.Drawables;

@@ -7,8 +7,6 @@ using Android.Views;
 using Android.Widget;
 using GalaSoft.MvvmLight.Helpers;
 using TALDANIA.Droid.Activities;
-using TALDANIA.Model;
-using TALDANIA.Model.ErrorHandling;
 using TALDANIA.ViewModel;
 using Rx.Xamarin.Android.Core;
 // ReSharper disable NotAccessedField.Local

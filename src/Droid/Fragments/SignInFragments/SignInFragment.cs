@@ -8,7 +8,6 @@ using Android.Widget;
 using GalaSoft.MvvmLight.Helpers;
 using TALDANIA.Droid.Activities;
 using TALDANIA.Droid.UI_Helpers;
-using TALDANIA.Model;
 using TALDANIA.ViewModel;
 using Rx.Xamarin.Android.Core;
 // ReSharper disable InconsistentNaming

@@ -1,0 +1,60 @@
+// Stand-in for the phone's launcher and screen: starts the backend stand-in (unless TALDANIA_API
+// points at one), starts the app, launches its MainLauncher activity and reads typed commands,
+// printing the screen after each.
+using System;
+using System.Net;
+using System.Net.Http;
+using GalaSoft.MvvmLight.Ioc;
+using TALDANIA.Api;
+using TALDANIA.Droid;
+
+namespace Emulator
+{
+    public static class Program
+    {
+        const string Help = "commands: show | tap ID [N] | text ID VALUE | back | wait SECONDS | open URL | push STORY_ID TEXT | network wifi|cell|none | quit";
+
+        public static void Main(string[] args)
+        {
+            var api = Environment.GetEnvironmentVariable("TALDANIA_API");
+            if (string.IsNullOrEmpty(api)) {
+                var backend = Backend.Start();
+                api = backend.ApiAddress.ToString();
+                // The ad server's fixed host is reached through the backend stand-in, as http_proxy would.
+                HttpClient.DefaultProxy = new WebProxy(backend.BaseAddress);
+            }
+            SimpleIoc.Default.Register<HttpClient>(() => new HttpClient { BaseAddress = new Uri(api) });
+
+            var device = Device.Start(typeof(TALDANIAApp).Assembly);
+            if (args.Length == 2 && args[0] == "--network")
+                device.SetNetwork(args[1]);
+            device.Launch();
+            Console.WriteLine(device.Screen());
+            Console.WriteLine(Help);
+
+            string line;
+            while ((line = Console.ReadLine()) != null) {
+                var words = line.Trim().Split(' ', 3, StringSplitOptions.RemoveEmptyEntries);
+                if (words.Length == 0)
+                    continue;
+                try {
+                    switch (words[0]) {
+                    case "show": device.Pump(); break;
+                    case "tap": device.Tap(words[1], words.Length > 2 ? int.Parse(words[2]) : 0); break;
+                    case "text": device.Type(words[1], words.Length > 2 ? words[2] : ""); break;
+                    case "back": device.Back(); break;
+                    case "wait": device.Wait(TimeSpan.FromSeconds(double.Parse(words[1]))); break;
+                    case "open": device.Open(words[1]); break;
+                    case "push": device.Push(words[1], words.Length > 2 ? words[2] : ""); break;
+                    case "network": device.SetNetwork(words[1]); break;
+                    case "quit": return;
+                    default: Console.WriteLine(Help); continue;
+                    }
+                } catch (Exception e) when (e is IndexOutOfRangeException || e is FormatException || e is InvalidOperationException || e is ArgumentException) {
+                    Console.WriteLine("! " + e.Message);
+                }
+                Console.WriteLine(device.Screen());
+            }
+        }
+    }
+}

@@ -1,0 +1,55 @@
+using System;
+using System.Linq;
+using Android.App;
+using System.Net;
+using System.Net.Http;
+using Emulator;
+using GalaSoft.MvvmLight.Ioc;
+using TALDANIA.Api;
+using TALDANIA.Droid;
+using Xunit;
+
+namespace TALDANIA.Tests
+{
+    /// <summary>
+    /// The one backend and the one started app that the tests share (the app keeps static state),
+    /// joined as stubs/Device joins them.
+    /// </summary>
+    public static class App
+    {
+        static readonly Lazy<Backend> backend = new Lazy<Backend>(() => {
+            var started = Backend.Start();
+            HttpClient.DefaultProxy = new WebProxy(started.BaseAddress);
+            SimpleIoc.Default.Register<HttpClient>(() => new HttpClient { BaseAddress = started.ApiAddress });
+            return started;
+        });
+
+        static readonly Lazy<Device> device = new Lazy<Device>(() => {
+            _ = backend.Value;
+            var started = Device.Start(typeof(TALDANIAApp).Assembly);
+            started.Launch();
+            return started;
+        });
+
+        public static Backend Backend => backend.Value;
+
+        public static Device Device => device.Value;
+
+        /// <summary>Closes what covers Home (the queue screen that a pre-roll ad opens) once the ad is over.</summary>
+        public static HomeContentActivity Home()
+        {
+            var player = ViewModelLocator.SharedInstance.Player;
+            Until(() => Platform.Activities.Any(activity => activity is HomeContentActivity)
+                && player.PlayingChannel.Value && player.PlayingAd.Value == null, 60);
+            for (var tries = 0; tries < 3 && !(Device.TopActivity is HomeContentActivity); tries++)
+                Device.Back();
+            Assert.IsType<HomeContentActivity>(Device.TopActivity);
+            return (HomeContentActivity)Device.TopActivity;
+        }
+
+        public static void Until(Func<bool> condition, double seconds = 20)
+        {
+            Device.PumpUntil(condition, TimeSpan.FromSeconds(seconds));
+        }
+    }
+}

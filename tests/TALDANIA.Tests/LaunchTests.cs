@@ -1,0 +1,22 @@
+using System;
+using System.IO;
+using System.Linq;
+using Android.Widget;
+using TALDANIA.Api;
+using Xunit;
+
+namespace TALDANIA.Tests
+{
+    public class LaunchTests
+    {
+        [Fact]
+        public void LauncherOpensNewsWithTheBackendsStories()
+        {
+            var device = App.Device;
+            App.Home();
+            App.Until(() => device.Count("story_headline_small") > 2);
+            var titles = Catalogue.Load(Path.Combine(AppContext.BaseDirectory, "catalogue.json")).Stories.Select(story => story.TeaserTitle);
+            Assert.Contains(device.Find<TextView>("story_headline_small", 2).Text, titles);
+        }
+    }
+}
