@@ -1,8 +1,8 @@
 using System;
 using System.Linq;
-using Android.App;
 using System.Net;
 using System.Net.Http;
+using Android.App;
 using Emulator;
 using GalaSoft.MvvmLight.Ioc;
 using TALDANIA.Api;
@@ -28,6 +28,10 @@ namespace TALDANIA.Tests
             _ = backend.Value;
             var started = Device.Start(typeof(TALDANIAApp).Assembly);
             started.Launch();
+            // At its first start the app resumes the live channel, after a pre-roll ad.
+            var player = ViewModelLocator.SharedInstance.Player;
+            started.PumpUntil(() => Platform.Activities.Any(activity => activity is HomeContentActivity)
+                && player.PlayingChannel.Value && player.PlayingAd.Value == null, TimeSpan.FromSeconds(60));
             return started;
         });
 
@@ -35,16 +39,15 @@ namespace TALDANIA.Tests
 
         public static Device Device => device.Value;
 
-        /// <summary>Closes what covers Home (the queue screen that a pre-roll ad opens) once the ad is over.</summary>
+        public static ViewModelLocator Locator => ViewModelLocator.SharedInstance;
+
+        /// <summary>Goes back to Home once no ad plays (an ad opens the queue screen over it).</summary>
         public static HomeContentActivity Home()
         {
-            var player = ViewModelLocator.SharedInstance.Player;
-            Until(() => Platform.Activities.Any(activity => activity is HomeContentActivity)
-                && player.PlayingChannel.Value && player.PlayingAd.Value == null, 60);
-            for (var tries = 0; tries < 3 && !(Device.TopActivity is HomeContentActivity); tries++)
+            Until(() => Locator.Player.PlayingAd.Value == null, 60);
+            for (var tries = 0; tries < 5 && !(Device.TopActivity is HomeContentActivity); tries++)
                 Device.Back();
-            Assert.IsType<HomeContentActivity>(Device.TopActivity);
-            return (HomeContentActivity)Device.TopActivity;
+            return Assert.IsType<HomeContentActivity>(Device.TopActivity);
         }
 
         public static void Until(Func<bool> condition, double seconds = 20)
