@@ -54,9 +54,9 @@ namespace TALDANIA
         }
 
         /// <summary>
-        /// The offset becomes a page number by integer division, so offset is expected to be a
-        /// multiple of limit. For example, offset 25 with limit 10 asks for page 2, which starts at
-        /// item 20. A limit of zero throws DivideByZeroException.
+        /// The offset becomes a page number by integer division, and the page's items before the
+        /// offset are dropped. For example, offset 25 with limit 10 asks for page 2, which starts at
+        /// item 20, and returns its items from 25 on. A limit of zero throws DivideByZeroException.
         /// </summary>
         public IObservable<IList<Story>> NewsStories(int offset = 0, int limit = 10)
         {
@@ -83,6 +83,7 @@ namespace TALDANIA
                 {
                     stories.Add(TALDANIA.Story.FromJson(result as JsonObject));
                 }
+                stories.RemoveRange(0, Math.Min(offset % limit, stories.Count));
                 return stories;
             });
         }
