@@ -22,13 +22,9 @@ namespace TALDANIA.ViewModel
 			StoryService = storyService;
 		}
 
-		/// <summary>
-		/// Appends to the list already held in SeriesList, so calling this again adds the series a
-		/// second time.
-		/// </summary>
 		public IObservable<IList<SeriesViewModel>> FetchSeries()
 		{
-			var series = SeriesList.Value;
+			var series = new List<SeriesViewModel>();
 			System.Console.WriteLine("Fetching series.");
 			return StoryService.Series()
 				.Select(seriesResults =>
