@@ -248,6 +248,7 @@ namespace TALDANIA.ViewModel
 					return true;
 				}
 
+				ShareUrl.OnNext(series.WebsiteUrl);
 				return false;
 			}).Take(1);
 
