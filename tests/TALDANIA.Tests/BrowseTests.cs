@@ -67,6 +67,8 @@ namespace TALDANIA.Tests
             Assert.Equal(labNotes.HostIds.Select(id => catalogue.Authors.Single(a => a.Id == id).Name.ToUpper()), Texts("authorNameTextView"));
             Assert.Equal(Headlines(s => s.PodcastIds.Contains(labNotes.Id), requireImage: false), Texts("story_headline"));
 
+            Device.Tap("podcast_destination_share_button");
+            Assert.Contains("/podcasts/" + labNotes.Id, LastOpenedOutside());
             Device.Tap("podcastSubscribe");
             App.Until(() => Text("podcastSubscribe") == "Unsubscribe");
             Assert.Contains(labNotes.Id, Subscribed("podcast"));
@@ -114,7 +116,7 @@ namespace TALDANIA.Tests
         }
 
         [Fact]
-        public void SeriesSubscriptionIsKeptAndASeriesWithoutAddressCannotBeShared()
+        public void SeriesSubscriptionIsKeptAndALongUnlinkedSeriesTogglesButCannotBeShared()
         {
             App.Home();
             Device.Tap("navigation_events");
@@ -130,8 +132,14 @@ namespace TALDANIA.Tests
             Assert.DoesNotContain(id, Subscribed("series"));
 
             var home = App.Home();
-            home.PushFragment(new StoryCollectionDetailFragment(App.Locator.ForSeries(new Series { Id = 99, Name = "Unlinked", Description = "", WebsiteUrl = "" })));
+            var description = string.Concat(Enumerable.Repeat("A long description of a series. ", 12));
+            home.PushFragment(new StoryCollectionDetailFragment(App.Locator.ForSeries(new Series { Id = 99, Name = "Unlinked", Description = description, WebsiteUrl = "" })));
             App.Until(() => Text("storyCollectionTitle") == "Unlinked");
+            Assert.Equal("Read More", Text("readMoreOrLessButton"));
+            Device.Tap("readMoreOrLessButton");
+            Assert.Equal(("Read Less", int.MaxValue), (Text("readMoreOrLessButton"), Device.Find<TextView>("storyCollectionDescription").MaxLines));
+            Device.Tap("readMoreOrLessButton");
+            Assert.Equal(("Read More", 5), (Text("readMoreOrLessButton"), Device.Find<TextView>("storyCollectionDescription").MaxLines));
             Device.Tap("shareLayout");
             lock (Platform.Toasts) Assert.Equal("Unfortunately this cannot be shared", Platform.Toasts.Last());
             Assert.Null(Device.Find("shareLayout"));
@@ -195,6 +203,23 @@ namespace TALDANIA.Tests
             Device.Tap("story_headline_small", 0);
             App.Until(() => Text("toolbar_text_view") == "Story");
             Assert.Equal(catalogue.Stories.Single(s => s.TeaserTitle == tagged[0]).Title, Text("story_headline"));
+            App.Home();
+        }
+
+        [Fact]
+        public void AuthorsTwitterHandleOpensTheirTwitterPage()
+        {
+            App.Home();
+            Device.Tap("navigation_podcasts");
+            App.Until(() => Device.Count("podcast_name") > 1);
+            Device.Tap("podcast_name", 1);
+            App.Until(() => Device.Count("authorNameTextView") > 1);
+            var author = catalogue.Authors.Single(a => a.Name.ToUpper() == Text("authorNameTextView", 1));
+            Assert.StartsWith("@", author.Twitter);
+            Device.Tap("authorNameTextView", 1);
+            App.Until(() => Device.Find("twitter_social_button") != null);
+            Device.Tap("twitter_social_button");
+            Assert.Contains("https://twitter.com/" + author.Twitter.Substring(1), LastOpenedOutside());
             App.Home();
         }
 
