@@ -91,8 +91,8 @@ namespace TALDANIA
         public IObservable<IList<Story>> StoriesForTerm(string term, int value, int offset = 0, int limit = 10)
         {
             var query = $"stories/search_term";
-            // The page is computed the same way as in NewsStories. A limit of zero throws before
-            // any request is made.
+            // The page is computed, and its items before the offset dropped, the same way as in
+            // NewsStories. A limit of zero throws before any request is made.
             int pagenum = offset / limit;
             var requestContent = new JsonObject();
             requestContent.Add("term", term);
@@ -110,6 +110,7 @@ namespace TALDANIA
                 {
                     stories.Add(TALDANIA.Story.FromJson(result as JsonObject));
                 }
+                stories.RemoveRange(0, Math.Min(offset % limit, stories.Count));
                 return stories;
             });
         }

@@ -227,9 +227,6 @@ namespace TALDANIA.ViewModel
                 // dropped page is never added, so the offset stays correct.
                 return StoryService.StoriesForTerm("authors.id", Author.Value.Id, authorStories.Count, limit).Select((stories) =>
                 {
-                    // A partial last page is asked for again from the same page number; its
-                    // stories already loaded are skipped, so the list stops growing.
-                    stories = stories.Where(story => !authorStories.Any(loaded => loaded.Id == story.Id)).ToList();
                     authorStories.AddRange(stories);
                     foreach (Story o in stories)
                     {

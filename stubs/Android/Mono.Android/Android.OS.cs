@@ -77,6 +77,9 @@ namespace Android.OS
 
         public bool IsCurrentThread => MyLooper() == this;
 
+        /// <summary>True on the thread that is running this looper's tasks right now.</summary>
+        internal bool IsRunningHere => current == this;
+
         static long NowMillis => Clock.ElapsedMilliseconds;
 
         public void Post(Action action, long delayMillis = 0) => Post(action, delayMillis, null);

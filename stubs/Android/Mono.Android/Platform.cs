@@ -5,6 +5,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Threading;
 using System.Xml.Linq;
 using Android.Content;
 using Android.Content.Res;
@@ -54,9 +55,15 @@ namespace Android.App
         /// <summary>Intents no app activity took (browser, mail, share...).</summary>
         public static List<Intent> OpenedOutside { get; } = new List<Intent>();
 
-        /// <summary>Lifecycle changes run one after another: one asked for during another runs when that one ends.</summary>
+        /// <summary>Lifecycle changes run one after another: one asked for during another runs when that one ends;
+        /// one asked for from a thread-pool thread is posted to the main looper.</summary>
         static void Transition(Action action)
         {
+            if (Thread.CurrentThread.IsThreadPoolThread && !Looper.MainLooper.IsRunningHere)
+            {
+                Looper.MainLooper.Post(() => Transition(action));
+                return;
+            }
             transitions.Enqueue(action);
             if (inTransition) return;
             inTransition = true;
