@@ -160,8 +160,14 @@ namespace Android.App
         }
 
         /// <summary>Creates the app's [Application] class (or a plain Application) and runs its OnCreate.</summary>
+        /// <summary>The app's private files folder (Android's Context.FilesDir, where Xamarin puts the Personal folder),
+        /// kept between runs as on a phone. .NET on Linux reads the Personal folder from XDG_DOCUMENTS_DIR.</summary>
+        public static string FilesDirectory { get; set; } = Path.Combine(AppContext.BaseDirectory, "files");
+
         public static Application StartApplication()
         {
+            Directory.CreateDirectory(FilesDirectory);
+            Environment.SetEnvironmentVariable("XDG_DOCUMENTS_DIR", Path.GetFullPath(FilesDirectory));
             var type = AppTypes.FirstOrDefault(t => typeof(Application).IsAssignableFrom(t) && t.GetCustomAttribute<ApplicationAttribute>() != null);
             Application = type != null ? (Application)Create(type) : new Application();
             Application.OnCreate();
