@@ -64,5 +64,67 @@ namespace TALDANIA.Tests
             // Signing out (a change of account) removes every downloaded file.
             Assert.False(File.Exists(AudioFile(Featured)));
         }
+
+        [Fact]
+        public void PlaylistEventsMadeOfflineAreSentInOrderOnceTheNetworkReturns()
+        {
+            App.Home();
+            SignIn();
+            var service = App.Locator.OfflineContentService;
+            var events = new Subject<PlaylistEvent>();
+            var fetched = new BehaviorSubject<Playlist>(null);
+            int[] Ids() => fetched.Value?.QueuedStories.Value.Select(story => story.Id).ToArray();
+            try
+            {
+                using (service.SynchronizePlaylist("favorites", events, fetched, 1))
+                {
+                    App.Until(() => Ids() != null);
+                    Assert.Empty(Ids());
+                    fetched.OnNext(null);
+
+                    App.Device.SetNetwork("none");
+                    events.OnNext(new PlaylistEvent { EventAction = "add", StoryId = 102, Position = 0 });
+                    events.OnNext(new PlaylistEvent { EventAction = "add", StoryId = 103, Position = 0 });
+                    App.Device.Wait(TimeSpan.FromSeconds(2));
+                    Assert.Null(Ids());
+
+                    App.Device.SetNetwork("wifi");
+                    // Sent after the cached adds, the move puts 102 first; sent before them it would be skipped.
+                    events.OnNext(new PlaylistEvent { EventAction = "move", StoryId = 102, Position = 0 });
+                    App.Until(() => Ids() != null);
+                    Assert.Equal(new[] { 102, 103 }, Ids());
+
+                    events.OnNext(new PlaylistEvent { EventAction = "remove", StoryId = 102 });
+                    events.OnNext(new PlaylistEvent { EventAction = "remove", StoryId = 103 });
+                    App.Until(() => Ids()?.Length == 0);
+                }
+            }
+            finally
+            {
+                SignOut();
+            }
+        }
+
+        [Fact]
+        public void OfflineProgressIsSavedToAndReadFromTheLocalFile()
+        {
+            App.Home();
+            SignIn();
+            var service = App.Locator.OfflineContentService;
+            try
+            {
+                App.Device.SetNetwork("none");
+                Assert.True(service.UpdateStoryProgress(104, 0.4f).Wait());
+                Assert.Equal(0.4f, service.StoryProgress(104).Wait().CurrentProgress);
+
+                // Online, progress is the backend's, which the offline update never reached.
+                App.Device.SetNetwork("wifi");
+                Assert.Equal(0f, service.StoryProgress(104).Wait().CurrentProgress);
+            }
+            finally
+            {
+                SignOut();
+            }
+        }
     }
 }
