@@ -59,10 +59,9 @@ namespace TALDANIA.Droid.Fragments
 
             var Listening = ViewModelLocator.Listening;
 
-            // Turns the progress display off on any channel emission; nothing in this fragment
-            // turns it back on.
+            // Turns the progress display off while a channel plays and back on otherwise.
             DisposeBag.Add(Listening.Player.PlayingChannel.Subscribe(channel => {
-                progressEnabled = false;
+                progressEnabled = !channel;
             }));
 
             if (MiniPlayerViewHolder.PlayPauseButton != null)

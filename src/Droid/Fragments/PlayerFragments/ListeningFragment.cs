@@ -252,7 +252,7 @@ namespace TALDANIA.Droid.Fragments.PlayerFragments
             }
 
             if (listeningViewHolder.currentStoryAuthors != null) {
-                DisposeBag.Add(listening.NowPlayingMiniPlayerSubTitle.ObserveOn(AndroidSchedulers.MainThread()).Subscribe(subtitle => {
+                DisposeBag.Add(listening.NowPlayingSubTitle.ObserveOn(AndroidSchedulers.MainThread()).Subscribe(subtitle => {
                     listeningViewHolder.currentStoryAuthors.Text = subtitle;
                 }));
             }
