@@ -101,9 +101,9 @@ namespace TALDANIA.ViewModel
 
         public IObservable<bool> RemoveAllStories()
         {
-            // The queued stories are captured before clearing, so each one can still be announced
-            // after the playlist is emptied.
-            return Playlist.QueuedStories.Select((queued) =>
+            // The queued stories are captured once before clearing, so each one can still be
+            // announced after the playlist is emptied, and stories queued later are kept.
+            return Playlist.QueuedStories.Take(1).Select((queued) =>
             {
                     return Playlist.RemoveAllStories().Select((did) =>
                     {
