@@ -44,6 +44,11 @@ namespace Com.Google.Android.Exoplayer2.Upstream
             if (uri.StartsWith("http://", StringComparison.OrdinalIgnoreCase) || uri.StartsWith("https://", StringComparison.OrdinalIgnoreCase))
             {
                 client = new HttpClient { Timeout = TimeSpan.FromSeconds(8) };
+                // The proxy stands in for the network and serves plain http only (no CONNECT), so
+                // an https request goes to it as http.
+                var proxy = HttpClient.DefaultProxy;
+                if (uri.StartsWith("https://", StringComparison.OrdinalIgnoreCase) && proxy != null && !proxy.IsBypassed(new System.Uri(uri)))
+                    uri = "http://" + uri.Substring("https://".Length);
                 var request = new HttpRequestMessage(HttpMethod.Get, uri);
                 request.Headers.TryAddWithoutValidation("User-Agent", userAgent);
                 response = client.Send(request, HttpCompletionOption.ResponseHeadersRead);
