@@ -40,7 +40,10 @@ namespace Emulator
                 try {
                     switch (words[0]) {
                     case "show": device.Pump(); break;
-                    case "tap": device.Tap(words[1], words.Length > 2 ? int.Parse(words[2]) : 0); break;
+                    case "tap": // "tap Sign Out" taps a text of several words; "tap ID 2" the third view with that id
+                        if (words.Length > 2 && !int.TryParse(words[2], out _)) device.Tap(words[1] + " " + words[2]);
+                        else device.Tap(words[1], words.Length > 2 ? int.Parse(words[2]) : 0);
+                        break;
                     case "text": device.Type(words[1], words.Length > 2 ? words[2] : ""); break;
                     case "back": device.Back(); break;
                     case "wait": device.Wait(TimeSpan.FromSeconds(double.Parse(words[1]))); break;
