@@ -55,6 +55,9 @@ namespace TALDANIA.ViewModel
 			{
 				Listener.OnNext(listener);
 			}));
+			// A signed-in user's listener replaces it.
+			DisposeBag.Add(AccountService.CurrentToken().Where(token => token != null).DistinctUntilChanged()
+				.Select(token => AccountService.CurrentListener()).Switch().Subscribe(listener => Listener.OnNext(listener)));
 		}
 
 		public AccountViewModel Account
