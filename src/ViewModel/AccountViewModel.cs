@@ -33,6 +33,7 @@ namespace TALDANIA.ViewModel
 			DeviceService = deviceService;
             AccountService = accountService;
 			OfflineContentService = offlineContentService;
+			Settings.OnNext(AccountService.AppSettings());
 
 			// Each token change clears the password and reloads the user, with Switch dropping any
 			// earlier lookup; without a positive UserId the user becomes null.

@@ -67,6 +67,12 @@ public partial class Store
         }
     }
 
+    /// <summary>The listener id each registered push token belongs to.</summary>
+    public int? ListenerForDeviceToken(string token)
+    {
+        lock (gate) return token != null && deviceTokens.TryGetValue(token, out var v) ? int.Parse(v.Split(':')[0]) : null;
+    }
+
     public IReadOnlyList<string> TrackingHits { get { lock (gate) return trackingHits.ToArray(); } }
 
     public JsonArray Outbox()

@@ -1,5 +1,7 @@
 using System;
 using System.Linq;
+using System.Reactive.Linq;
+using TALDANIA.Api;
 using System.Text.Json.Nodes;
 using Android.App;
 using Android.Widget;
@@ -16,6 +18,10 @@ namespace TALDANIA.Tests
         static string LastToast() { lock (Platform.Toasts) return Platform.Toasts.LastOrDefault(); }
 
         static Platform.ShownDialog TopDialog() { lock (Platform.Dialogs) return Platform.Dialogs.LastOrDefault(); }
+
+        static Android.Content.Intent LastOutside() { lock (Platform.OpenedOutside) return Platform.OpenedOutside.Last(); }
+
+        static Catalogue Catalogue() => TALDANIA.Api.Catalogue.Load(System.IO.Path.Combine(AppContext.BaseDirectory, "catalogue.json"));
 
         static bool Guest => App.Locator.Account.CurrentUser.Value == null;
 
@@ -70,6 +76,8 @@ namespace TALDANIA.Tests
             SignIn(Email, Password);
             OpenProfile();
             Assert.Equal("Lee Listener", App.Device.Find<TextView>("profileNameTextView").Text);
+            App.Device.Tap("profileEmailButton");
+            Assert.Equal("mailto:letters@radio-station.example", LastOutside().Data.ToString());
 
             SignOut();
             OpenProfile();
@@ -149,18 +157,104 @@ namespace TALDANIA.Tests
         }
 
         [Fact]
-        public void SigningInLoadsThatUsersQueueAndSettingsFromTheBackend()
+        public void SigningInLoadsThatUsersQueueFromTheBackend()
         {
             var (email, token) = NewUser("Queue");
             App.Backend.Store.ApplyQueueEvents(App.Backend.BaseAddress.ToString(), token, new JsonObject {
                 ["list_type"] = "listening",
                 ["queue_events"] = new JsonArray(new JsonObject { ["action"] = "add", ["position"] = 0, ["story_id"] = 105 }),
             });
-            App.Backend.Store.SaveListener(token, new JsonObject { ["wifi_story_download"] = false });
 
             SignIn(email, Password);
             App.Until(() => App.Locator.Listener.ListeningPlaylist.Value?.QueuedStories.Value.Select(story => story.Id).SequenceEqual(new[] { 105 }) == true);
-            App.Until(() => App.Locator.Listener.Listener.Value?.WifiDownloadsOnly == false);
+            // Emptied again, so that no queued download is left for the next start (the signed-out app keeps the header).
+            App.Backend.Store.ApplyQueueEvents(App.Backend.BaseAddress.ToString(), token, new JsonObject {
+                ["list_type"] = "listening",
+                ["queue_events"] = new JsonArray(new JsonObject { ["action"] = "remove", ["story_id"] = 105 }),
+            });
+            SignOut();
+        }
+        [Fact]
+        public void GuestProfileOpensSignInScreensDonationAndMail()
+        {
+            OpenProfile();
+            App.Device.Tap("createAccountBtn");
+            Assert.NotNull(App.Device.Find("create_account_title"));
+            App.Device.Back();
+            App.Device.Tap("loginBtnProfileFrag");
+            Assert.NotNull(App.Device.Find("sign_in_button"));
+            App.Device.Back();
+
+            App.Device.Tap("donate_header_action_btn");
+            Assert.Equal("https://www.radio-station.example/donate", LastOutside().Data.ToString());
+            App.Device.Tap("sendemail_btn");
+            var mail = Assert.IsType<Android.Content.Intent>(LastOutside().GetParcelableExtra(Android.Content.Intent.ExtraIntent));
+            Assert.Equal("mailto:letters@radio-station.example", mail.Data.ToString());
+            App.Home();
+        }
+
+        [Fact]
+        public void PreferencesShowTheBackendsSettingsAndSaveChanges()
+        {
+            var (email, token) = NewUser("Pref");
+            App.Backend.Store.SaveListener(token, new JsonObject { ["push_announcements"] = true, ["wifi_story_download"] = false });
+            SignIn(email, Password);
+            OpenProfile();
+            App.Device.Tap("PREFERENCES");
+            Switch Option(int n) => App.Device.Find<Switch>("switchButton", n);
+            Assert.Equal(new[] { false, true, false }, Enumerable.Range(0, 3).Select(n => Option(n).Checked));
+
+            var pushToken = Firebase.Iid.FirebaseInstanceId.Instance.Token ?? App.Device.IssueToken();
+            App.Device.Tap("switchButton", 0);
+            App.Until(() => (bool)App.Backend.Store.CurrentListener(token)["push_breaking"]);
+            Assert.NotNull(App.Backend.Store.ListenerForDeviceToken(pushToken));
+            App.Device.Tap("switchButton", 2);
+            App.Until(() => (bool)App.Backend.Store.CurrentListener(token)["wifi_story_download"]);
+            Assert.True(Option(0).Checked && Option(2).Checked);
+            SignOut();
+        }
+
+        [Fact]
+        public void ViewTutorialShowsTheTutorialAgain()
+        {
+            App.Home();
+            foreach (var layout in new[] { "layout_tut1", "layout_tut2", "layout_tut3" })
+                if (App.Device.Find(layout) != null) App.Device.Tap(layout);
+            Assert.Null(App.Device.Find("layout_tut1"));
+            OpenProfile();
+            App.Device.Tap("PREFERENCES");
+            App.Device.Tap("viewTutorialButton");
+            App.Until(() => App.Device.Find("layout_tut1") != null);
+            App.Home();
+        }
+
+        [Fact]
+        public void SubscriptionsListWhatTheListenerFollowsAndUnsubscribeRemovesIt()
+        {
+            var (email, token) = NewUser("Subs");
+            var podcast = Catalogue().Podcasts[1];
+            var author = Catalogue().Authors[2];
+            App.Backend.Store.Subscribe(token, new JsonObject { ["taxonomy_type"] = "podcast", ["taxonomy_id"] = podcast.Id });
+            SignIn(email, Password);
+            OpenProfile();
+            App.Until(() => App.Device.Find<TextView>("subsHeaderType", 0).Text == "1");
+            Assert.Equal("0", App.Device.Find<TextView>("subsHeaderType", 1).Text);
+
+            App.Device.Tap("accordianHeaderwas", 0);
+            Assert.Equal(podcast.Name, App.Device.Find<TextView>("itemname").Text);
+            App.Device.Tap("accordianHeaderwas", 0);
+            Assert.Null(App.Device.Find("itemname"));
+
+            // Followed elsewhere (an author's page) while the profile is open.
+            App.Locator.Listener.SubscribeToTaxonomy("author", author.Id).Subscribe();
+            App.Until(() => App.Device.Find<TextView>("subsHeaderType", 1).Text == "1");
+            App.Device.Tap("accordianHeaderwas", 1);
+            Assert.Equal(author.Name, App.Device.Find<TextView>("itemname").Text);
+            App.Device.Tap("unsubscribeItemButton");
+            App.Until(() => App.Device.Find<TextView>("subsHeaderType", 1).Text == "0");
+            Assert.Null(App.Device.Find("itemname"));
+            Assert.Empty(App.Backend.Store.Subscriptions(token, "author"));
+            Assert.Single(App.Backend.Store.Subscriptions(token, "podcast"));
             SignOut();
         }
     }
