@@ -69,6 +69,9 @@ public partial class Store
 
     public IReadOnlyList<string> TrackingHits { get { lock (gate) return trackingHits.ToArray(); } }
 
+    // The registered push tokens, each with "listener id:platform:app environment".
+    public IReadOnlyDictionary<string, string> DeviceTokens { get { lock (gate) return new Dictionary<string, string>(deviceTokens); } }
+
     public JsonArray Outbox()
     {
         lock (gate)
