@@ -75,7 +75,7 @@ namespace TALDANIA.Tests
             Assert.Equal("News", App.Device.Find<TextView>("toolbar_text_view").Text);
 
             BackToFirstHome();
-            Platform.CancelAllNotifications();
+            Platform.CancelNotification(Notifications().Single(n => n.Value.Text == "Pledge drive today").Key);
         }
 
         [Fact]
@@ -132,14 +132,22 @@ namespace TALDANIA.Tests
             return intent;
         }
 
-        /// <summary>Plays the featured story from the News list and waits past its pre-roll ad.</summary>
+        /// <summary>Plays the featured story from News and waits past its pre-roll ad.</summary>
         static Story PlayFeaturedStory()
         {
             var player = App.Locator.Player;
+            App.Device.Tap("navigation_news");
             App.Until(() => App.Device.Count("story_play") > 0);
             App.Device.Tap("story_play");
             App.Until(() => player.PlayingStory.Value != null && player.PlayingAd.Value == null && Playing, 40);
             return player.PlayingStory.Value;
+        }
+
+        static void StopAndGoHome()
+        {
+            App.Locator.Player.Pause();
+            App.Until(() => !Playing);
+            App.Home();
         }
 
         [Fact]
@@ -177,12 +185,11 @@ namespace TALDANIA.Tests
 
             Session.SessionCallback.OnPlay();
             App.Until(() => Playing);
+            // Next plays the story to its end; with nothing queued after it, playback stops.
             Session.SessionCallback.OnSkipToNext();
-            App.Until(() => player.PlayingStory.Value?.Id != story.Id, 30);
+            App.Until(() => !Playing && Session.Controller.PlaybackState.State == PlaybackStateCompat.StatePaused);
 
-            player.Pause();
-            App.Until(() => !Playing);
-            App.Home();
+            StopAndGoHome();
         }
 
         [Fact]
@@ -190,18 +197,25 @@ namespace TALDANIA.Tests
         {
             App.Home();
             var player = App.Locator.Player;
-            var story = PlayFeaturedStory();
+            PlayFeaturedStory();
 
+            App.Until(() => Notifications().Any(n => n.Key == 1 && n.Value.Actions.Any(a => a.Title == "Pause")));
             App.Device.Tap("Pause");
             App.Until(() => !Playing);
             App.Device.Tap("Play");
             App.Until(() => Playing);
+            App.Until(() => player.CurrentPosition.Value > 0.1);
+            App.Device.Tap("Restart");
+            App.Until(() => player.CurrentPosition.Value < 0.1);
             App.Device.Tap("Skip");
-            App.Until(() => player.PlayingStory.Value?.Id != story.Id, 30);
-
-            player.Pause();
             App.Until(() => !Playing);
-            App.Home();
+            App.Device.Tap("Play");
+            App.Until(() => Playing);
+
+            // Swiping the notification away stops the player and removes it.
+            Notifications().Single(n => n.Key == 1).Value.DeleteIntent.Send();
+            App.Until(() => !Playing && !Notifications().Any(n => n.Key == 1));
+            StopAndGoHome();
         }
 
         [Fact]

@@ -343,7 +343,13 @@ namespace Android.App
         public static void ShowDialog(ShownDialog dialog) { lock (Dialogs) if (!Dialogs.Contains(dialog)) Dialogs.Add(dialog); }
         public static void Notify(int id, Notification n) { lock (Notifications) Notifications[id] = n; }
         public static void CancelNotification(int id) { lock (Notifications) Notifications.Remove(id); }
-        public static void CancelAllNotifications() { lock (Notifications) Notifications.Clear(); }
+        // As on Android, the notification of a service in the foreground stays.
+        public static void CancelAllNotifications()
+        {
+            List<int> kept;
+            lock (services) kept = services.Values.Where(s => s.IsForeground).Select(s => s.ForegroundId).ToList();
+            lock (Notifications) foreach (var id in Notifications.Keys.Except(kept).ToList()) Notifications.Remove(id);
+        }
 
         // ---------------------------------------------------------------- resources
         static Dictionary<(string, string), int> resourceIds;
