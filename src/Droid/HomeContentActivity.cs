@@ -201,6 +201,8 @@ namespace TALDANIA.Droid
 					if (data.PathSegments.Count == 2)
 					{
 						string token = data.PathSegments[1];
+						// The link is used once: a later OnStart must not exchange the spent token again.
+						Intent.SetAction(null);
 						AccountViewModel accountVM = ViewModelLocator.SharedInstance.Account;
 						DisposeBag.Add(
 							accountVM.SignInWithToken(token)

@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Http;
@@ -26,6 +27,9 @@ namespace TALDANIA.Tests
 
         static readonly Lazy<Device> device = new Lazy<Device>(() => {
             _ = backend.Value;
+            // A freshly installed app: no files left by an earlier run.
+            if (Directory.Exists(Platform.FilesDirectory))
+                Directory.Delete(Platform.FilesDirectory, true);
             var started = Device.Start(typeof(TALDANIAApp).Assembly);
             started.Launch();
             // At its first start the app resumes the live channel, after a pre-roll ad.

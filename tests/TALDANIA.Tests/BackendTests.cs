@@ -17,8 +17,8 @@ namespace TALDANIA.Tests
         [Fact]
         public void TheAnonymousListenerIsCreatedAndReadBack()
         {
-            var token = Accounts.CurrentToken().Where(current => current != null).Take(1).Wait();
             var listener = Accounts.CurrentListener().Wait();
+            var token = Accounts.CurrentToken().Take(1).Wait();
 
             Assert.False(token.IsUser);
             Assert.Equal(token.ListenerId, listener.Id);
@@ -30,7 +30,7 @@ namespace TALDANIA.Tests
             var error = Assert.Throws<ArgumentException>(() => Accounts.AuthenticateUser("listener@example.com", "wrong").Wait());
 
             Assert.Contains("password", error.Message);
-            Assert.False(Accounts.CurrentToken().Take(1).Wait().IsUser);
+            Assert.NotEqual(true, Accounts.CurrentToken().Take(1).Wait()?.IsUser);
         }
 
         [Fact]

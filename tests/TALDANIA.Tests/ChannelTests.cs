@@ -89,11 +89,11 @@ namespace TALDANIA.Tests
             var device = App.Device;
             var player = App.Locator.Player;
             App.Home();
-            TapPlay("Transit plan approved");   // story 101, tagged TALDANIA_OD, ads on
+            TapPlay("Ferry terminal murals");   // story 105, tagged TALDANIA_OD, ads on
             App.Until(() => player.PlayingAd.Value != null);
             Assert.Equal("Acme Hardware", player.PlayingAd.Value.SponsorName);
             Assert.Null(player.PlayingStory.Value);
-            App.Until(() => player.PlayingStory.Value?.Id == 101 && player.PlayingAd.Value == null, 30);
+            App.Until(() => player.PlayingStory.Value?.Id == 105 && player.PlayingAd.Value == null, 30);
             App.Until(() => Position() > TimeSpan.Zero, 5);
             App.Home();
             PauseIfPlaying();

@@ -14,6 +14,7 @@ namespace TALDANIA.Tests
         {
             var device = App.Device;
             App.Home();
+            device.Tap("navigation_news");
             App.Until(() => device.Count("story_headline_small") > 2);
             var titles = Catalogue.Load(Path.Combine(AppContext.BaseDirectory, "catalogue.json")).Stories.Select(story => story.TeaserTitle);
             Assert.Contains(device.Find<TextView>("story_headline_small", 2).Text, titles);

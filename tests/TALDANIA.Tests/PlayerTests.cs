@@ -93,7 +93,7 @@ namespace TALDANIA.Tests
 
             device.Tap("Skip");
             App.Until(() => Player.PlayingStory.Value?.Id == next && Player.PlayingAd.Value == null, 40);
-            Assert.Equal(Player.PlayingStory.Value.Title, Text("currentStoryTitleText"));
+            App.Until(() => Text("currentStoryTitleText") == Player.PlayingStory.Value.Title, 5);
             Assert.Equal(new[] { next, playing.Id }, History().Take(2));
 
             device.Tap("expandInfoPlaypauseButton");

@@ -37,10 +37,12 @@ namespace TALDANIA.Tests
             App.Device.Tap("TALDANIA", index);
         }
 
+        /// <summary>
+        /// Leaves the Home screens that notifications opened on the stack: finishing one would
+        /// destroy the player service (HomeContentActivity.OnDestroy), which the other tests use.
+        /// </summary>
         static void BackToFirstHome()
         {
-            for (var tries = 0; tries < 8 && Platform.Activities.Count(a => a is HomeContentActivity) > 1; tries++)
-                App.Device.Back();
             App.Home();
         }
 
@@ -194,7 +196,7 @@ namespace TALDANIA.Tests
             StopAndGoHome();
         }
 
-        [Fact(Skip = "Unfinished: after the session test, a second story plays but its notification never shows (not yet traced)")]
+        [Fact]
         public void NotificationButtonsControlThePlayer()
         {
             App.Home();
