@@ -14,7 +14,7 @@ namespace TALDANIA.Droid.Adapters
     {
         Context context;
 
-        IList<PodcastViewModel> list = new List<PodcastViewModel>();
+        protected IList<PodcastViewModel> list = new List<PodcastViewModel>();
 
         public RelatedPodcastsAdapter(Context context)
         {
