@@ -40,6 +40,8 @@ public partial class Store
     readonly List<string> trackingHits = new();
     int nextId = 1;
 
+    public Catalogue Catalogue => cat;
+
     public Store(Catalogue catalogue)
     {
         cat = catalogue;

@@ -78,6 +78,25 @@ namespace TALDANIA.Tests
         }
 
         [Fact]
+        public void WithoutAnAnnouncementTheDonateCardOpensTheDonateLink()
+        {
+            var announcements = App.Backend.Store.Catalogue.Announcements;
+            var kept = announcements.ToList();
+            announcements.Clear();
+            try {
+                App.Home();
+                App.Device.Tap("navigation_podcasts");
+                OpenNews();
+                App.Until(() => App.Device.Find("donate_action_btn") != null);
+                Assert.Null(App.Device.Find("announcement_action_btn"));
+                App.Device.Tap("donate_action_btn");
+                Assert.Equal("https://taldania.org/donate", Platform.OpenedOutside.Last().Data.ToString());
+            } finally {
+                announcements.AddRange(kept);
+            }
+        }
+
+        [Fact]
         public void StoryButtonsShowTheNewState()
         {
             OpenStory("Later school start?");

@@ -18,6 +18,7 @@ namespace TALDANIA.Droid.ViewHolders
         const string breakingNewsType = "breaking_news";
         const string storyLinkType = "story";
         const string urlLinkType = "link";
+        const string donateType = "donate";
 
         View announcementLayout;
         TextView announcementText;
@@ -86,7 +87,8 @@ namespace TALDANIA.Droid.ViewHolders
             // they are only released on the next bind or on dispose.
             DisposeBag.Add(announcement.Type.Subscribe(type => {
                 // A "link" type uses the announcement layout; "breaking_news" and "announcement"
-                // both use the breaking-news layout. Any other value changes nothing.
+                // both use the breaking-news layout; "donate" (the built-in card when the backend
+                // has no announcement) uses the donate layout. Any other value changes nothing.
                 if(type.Equals(urlLinkType))
                 {
                     announcementLayout.Visibility = ViewStates.Visible;
@@ -96,6 +98,13 @@ namespace TALDANIA.Droid.ViewHolders
                 {
                     breakingNewsLayout.Visibility = ViewStates.Visible;
                     BindToAnnouncement(AnnouncementType.BreakingNews);
+                }
+                else if(type.Equals(donateType))
+                {
+                    donateLayout.Visibility = ViewStates.Visible;
+                    DisposeBag.Add(announcement.Text.Subscribe(text => donateText.Text = text));
+                    donateButton.Click += WebLinkClick;
+                    DisposeBag.Add(System.Reactive.Disposables.Disposable.Create(() => donateButton.Click -= WebLinkClick));
                 }
             }));
         }
