@@ -109,8 +109,8 @@ namespace TALDANIA.Droid.ViewHolders.Channels
                 }));
             }
 
-            // The schedule icon and the on-air badge are always hidden here, whatever the program
-            // data.
+            // The schedule icon is always hidden here, whatever the program data; the on-air badge
+            // shows while the program runs.
             if (scheduleIcon != null)
             {
                 scheduleIcon.Visibility = ViewStates.Gone;
@@ -143,7 +143,10 @@ namespace TALDANIA.Droid.ViewHolders.Channels
 
             if (onAirStatus != null)
             {
-                onAirStatus.Visibility = ViewStates.Gone;
+                DisposeBag.Add(program.Program.Subscribe(onAir =>
+                {
+                    onAirStatus.Visibility = onAir.StartTime <= DateTime.Now && DateTime.Now < onAir.EndTime ? ViewStates.Visible : ViewStates.Gone;
+                }));
             }
         }
     }
