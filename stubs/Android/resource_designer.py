@@ -1,5 +1,5 @@
 #!/usr/bin/env python3
-"""Turns aapt's R.java into Xamarin's Resource.designer.cs (plays the Xamarin.Android build's part).
+"""Stand-in for the Xamarin.Android build's resource step: turns aapt's R.java into Xamarin's Resource.designer.cs.
 
 usage: resource_designer.py <aapt -J dir> <Resources dir> <out .cs> <namespace>
 
