@@ -43,7 +43,6 @@ namespace Android.App
 
         protected virtual void OnCreate(Bundle savedInstanceState) { }
         protected virtual void OnStart() { }
-        protected virtual void OnRestart() { }
         protected virtual void OnResume() { }
         protected virtual void OnPause() { }
         protected virtual void OnStop() { }
@@ -51,7 +50,7 @@ namespace Android.App
         protected virtual void OnNewIntent(Intent intent) { }
 
         internal void PerformCreate(Bundle state) { State = LifecycleState.Created; OnCreate(state); }
-        internal void PerformStart() { if (State == LifecycleState.Stopped) OnRestart(); State = LifecycleState.Started; OnStart(); }
+        internal void PerformStart() { State = LifecycleState.Started; OnStart(); }
         internal void PerformResume() { State = LifecycleState.Resumed; OnResume(); }
         internal void PerformPause() { State = LifecycleState.Paused; OnPause(); }
         internal void PerformStop() { State = LifecycleState.Stopped; OnStop(); }

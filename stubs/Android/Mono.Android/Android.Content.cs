@@ -181,9 +181,6 @@ namespace Android.Content
         string GetString(string key, string defValue);
         bool GetBoolean(string key, bool defValue);
         int GetInt(string key, int defValue);
-        long GetLong(string key, long defValue);
-        bool Contains(string key);
-        IDictionary<string, object> All { get; }
         ISharedPreferencesEditor Edit();
     }
 
@@ -192,9 +189,6 @@ namespace Android.Content
         ISharedPreferencesEditor PutString(string key, string value);
         ISharedPreferencesEditor PutBoolean(string key, bool value);
         ISharedPreferencesEditor PutInt(string key, int value);
-        ISharedPreferencesEditor PutLong(string key, long value);
-        ISharedPreferencesEditor Remove(string key);
-        ISharedPreferencesEditor Clear();
         void Apply();
         bool Commit();
     }
@@ -209,9 +203,6 @@ namespace Android.Content
         public string GetString(string key, string defValue) => Get(key, defValue);
         public bool GetBoolean(string key, bool defValue) => Get(key, defValue);
         public int GetInt(string key, int defValue) => Get(key, defValue);
-        public long GetLong(string key, long defValue) => Get(key, defValue);
-        public bool Contains(string key) { lock (gate) return values.ContainsKey(key); }
-        public IDictionary<string, object> All { get { lock (gate) return new Dictionary<string, object>(values); } }
         public ISharedPreferencesEditor Edit() => new Editor(this);
 
         sealed class Editor : Java.Lang.Object, ISharedPreferencesEditor
@@ -224,9 +215,6 @@ namespace Android.Content
             public ISharedPreferencesEditor PutString(string key, string value) => Add(d => { if (value == null) d.Remove(key); else d[key] = value; });
             public ISharedPreferencesEditor PutBoolean(string key, bool value) => Add(d => d[key] = value);
             public ISharedPreferencesEditor PutInt(string key, int value) => Add(d => d[key] = value);
-            public ISharedPreferencesEditor PutLong(string key, long value) => Add(d => d[key] = value);
-            public ISharedPreferencesEditor Remove(string key) => Add(d => d.Remove(key));
-            public ISharedPreferencesEditor Clear() => Add(d => d.Clear());
             public void Apply() => Commit();
             public bool Commit()
             {

@@ -35,14 +35,11 @@ namespace Android.OS
         public int GetInt(string key, int defaultValue = 0) => Get(key) is int i ? i : defaultValue;
         public void PutBoolean(string key, bool value) => Values[key] = value;
         public bool GetBoolean(string key, bool defaultValue = false) => Get(key) is bool b ? b : defaultValue;
-        public void PutLong(string key, long value) => Values[key] = value;
-        public long GetLong(string key, long defaultValue = 0) => Get(key) is long l ? l : defaultValue;
         public void PutStringArray(string key, string[] value) => Values[key] = value;
         public string[] GetStringArray(string key) => Get(key) as string[];
         public void PutParcelable(string key, IParcelable value) => Values[key] = value;
         public Java.Lang.Object GetParcelable(string key) => Get(key) as Java.Lang.Object;
         public object Get(string key) => key != null && Values.TryGetValue(key, out var v) ? v : null;
-        public void Remove(string key) => Values.Remove(key);
 
         public override string ToString() =>
             "Bundle[{" + string.Join(", ", Values.Select(kv => kv.Key + "=" + Show(kv.Value))) + "}]";

@@ -207,7 +207,6 @@ namespace Android.Widget
         public new class LayoutParams : MarginLayoutParams
         {
             public LayoutParams(int width, int height) : base(width, height) { }
-            public float Weight { get; set; }
         }
     }
 
