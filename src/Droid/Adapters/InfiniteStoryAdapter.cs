@@ -1,17 +1,15 @@
-using System.Collections.Generic;
 using Android.Content;
 using Android.Support.V7.Widget;
 using Android.Views;
 using TALDANIA.Droid.ViewHolders;
-using TALDANIA.ViewModel;
 
 namespace TALDANIA.Droid.Adapters
 {
     /// <summary>
-    /// Story rows of the layout the caller names, then one loading row last. A tapped story opens
-    /// its detail page through StoryViewHolder.ClickInit.
+    /// The story rows of RelatedStoriesAdapter, then one loading row last. UpdateStories takes the
+    /// whole list loaded so far, not a delta.
     /// </summary>
-    public class InfiniteStoryAdapter : RecyclerView.Adapter
+    public class InfiniteStoryAdapter : RelatedStoriesAdapter
     {
         public enum ViewType
         {
@@ -25,13 +23,8 @@ namespace TALDANIA.Droid.Adapters
         /// </summary>
         public LoadingFrameViewHolder loading;
 
-        int itemLayoutResId;
-
-        IList<StoryViewModel> stories = new List<StoryViewModel>();
-
-        public InfiniteStoryAdapter(Context context, int itemLayoutResId)
+        public InfiniteStoryAdapter(Context context, int itemLayoutResId) : base(context, itemLayoutResId)
         {
-            this.itemLayoutResId = itemLayoutResId;
         }
 
         public override int GetItemViewType(int position)
@@ -50,10 +43,7 @@ namespace TALDANIA.Droid.Adapters
                 loading = new LoadingFrameViewHolder(inflatedLoading);
                 return loading;
             }
-            var inflatedView = LayoutInflater.From(parent.Context).Inflate(itemLayoutResId, parent, false);
-            var holder = new StoryViewHolder(inflatedView, null);
-            holder.ThemeViews();
-            return holder;
+            return base.OnCreateViewHolder(parent, viewType);
         }
 
         public override void OnBindViewHolder(RecyclerView.ViewHolder holder, int position)
@@ -61,26 +51,15 @@ namespace TALDANIA.Droid.Adapters
             if (position == ItemCount - 1) {
                 (holder as LoadingFrameViewHolder).Init();
             } else {
-                var storyViewHolder = holder as StoryViewHolder;
-                storyViewHolder.BindToStory(stories[position]);
-                storyViewHolder.ClickInit();
+                base.OnBindViewHolder(holder, position);
             }
         }
 
         public override int ItemCount {
             get {
                 // The extra 1 is the loading row, which is present even before the first page.
-                return stories.Count + 1;
+                return base.ItemCount + 1;
             }
-        }
-
-        /// <summary>
-        /// Takes the whole list loaded so far, not a delta, and redraws it.
-        /// </summary>
-        public void UpdateStories(IList<StoryViewModel> stories)
-        {
-            this.stories = stories;
-            NotifyDataSetChanged();
         }
     }
 }
