@@ -94,7 +94,8 @@ namespace TALDANIA.Tests
             device.Tap("Skip");
             App.Until(() => Player.PlayingStory.Value?.Id == next && Player.PlayingAd.Value == null, 40);
             App.Until(() => Text("currentStoryTitleText") == Player.PlayingStory.Value.Title, 5);
-            Assert.Equal(new[] { next, playing.Id }, History().Take(2));
+            // History takes the new story on a later turn of the main looper.
+            App.Until(() => History().Take(2).SequenceEqual(new[] { next, playing.Id }), 5);
 
             device.Tap("expandInfoPlaypauseButton");
             App.Until(() => device.Find<ImageButton>("expandInfoPlaypauseButton").ImageResource == Resource.Drawable.play_button);
