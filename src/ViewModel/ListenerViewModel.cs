@@ -55,9 +55,8 @@ namespace TALDANIA.ViewModel
 			{
 				Listener.OnNext(listener);
 			}));
-			// A signed-in user's listener replaces it; the first token is the one CurrentListener
-			// above already reads.
-			DisposeBag.Add(AccountService.CurrentToken().Where(token => token != null).DistinctUntilChanged().Skip(1)
+			// A signed-in user's listener replaces it.
+			DisposeBag.Add(AccountService.CurrentToken().Where(token => token != null).DistinctUntilChanged()
 				.Select(token => AccountService.CurrentListener()).Switch().Subscribe(listener => Listener.OnNext(listener)));
 		}
 
