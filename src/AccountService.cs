@@ -101,11 +101,10 @@ namespace TALDANIA
 
         public override IObservable<bool> SignOut()
         {
-            // The cached token is removed before the null is pushed, so Token observers never read
-            // a stale cached value.
+            // The cached token is removed first, so CurrentListener creates a new anonymous
+            // listener whose token replaces the user's.
             RemoveCachedToken();
-            Token.OnNext(null);
-            return Observable.Return<bool>(true);
+            return CurrentListener().Select(listener => true);
         }
 
         public IObservable<Token> CreateListener()

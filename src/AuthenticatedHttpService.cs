@@ -130,7 +130,7 @@ public class AuthenticatedHttpService
 
 		/// <summary>
 		/// Emits once per token change: true after writing headers for a non-empty value, false for
-		/// a null or empty one. Headers stay on the shared client after sign-out.
+		/// a null or empty one, after removing the authorization header from the shared client.
 		/// </summary>
 		public IObservable<bool> AuthHeader()
 		{
@@ -147,6 +147,7 @@ public class AuthenticatedHttpService
 						HttpClient.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue(AuthHeaderKey, authentication);
 						return true;
 					}
+					HttpClient.DefaultRequestHeaders.Authorization = null;
 			 	    return false;
 	       		});
 		}

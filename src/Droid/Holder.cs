@@ -258,8 +258,8 @@ namespace TALDANIA.Droid
             if (ToggleFromPlaylist != null)
             {
                 // Each emission swaps which handler the button carries, so a tap always runs the
-                // action that matches the icon. The opposite handler is removed first so the
-                // button does not add and remove the story in the same tap.
+                // action that matches the icon. Both handlers are removed first so the button
+                // carries exactly one, also when the same value comes again.
                 var bagAddition = story.IsInPlaylist()
                                        .ObserveOn(AndroidSchedulers.MainThread())
                                        .Subscribe((inPlaylist) =>
@@ -269,10 +269,12 @@ namespace TALDANIA.Droid
                                            if(inPlaylist)
                                            {
                                                ToggleFromPlaylist.Click -= AddToQueue;
+                                               ToggleFromPlaylist.Click -= RemoveFromQueue;
                                                ToggleFromPlaylist.Click += RemoveFromQueue;
                                            } else
                                            {
                                                ToggleFromPlaylist.Click -= RemoveFromQueue;
+                                               ToggleFromPlaylist.Click -= AddToQueue;
                                                ToggleFromPlaylist.Click += AddToQueue;
                                            }
                                        });

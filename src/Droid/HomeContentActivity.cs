@@ -205,7 +205,9 @@ namespace TALDANIA.Droid
 						Intent.SetAction(null);
 						AccountViewModel accountVM = ViewModelLocator.SharedInstance.Account;
 						DisposeBag.Add(
+							// A refused link reaches the failure toast as a null user.
 							accountVM.SignInWithToken(token)
+									 .Catch(Observable.Return<User>(null))
 							 	     .ObserveOn(Rx.Xamarin.Android.Core.AndroidSchedulers.MainThread())
 								     .Select(user => {
 										if (user != null)

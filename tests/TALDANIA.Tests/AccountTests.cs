@@ -150,9 +150,20 @@ namespace TALDANIA.Tests
             Assert.Equal("Quick Sign-In link Requested!", LastToast());
             Assert.True(Guest);
 
-            Reloading(() => App.Device.Open("https://auth.radiostation.example/login/" + App.Backend.MagicTokenFor(email)));
+            // A link the backend refuses shows the failure and leaves the app as it was.
+            var listener = App.Locator.Listener.Listener.Value.Id;
+            App.Device.Open("https://auth.radiostation.example/login/not-a-real-token");
+            App.Until(() => LastToast() == "Quick Sign-In failed!");
+            Assert.True(Guest);
+            Assert.Equal(listener, App.Locator.Listener.Listener.Value.Id);
+
+            var link = "https://auth.radiostation.example/login/" + App.Backend.MagicTokenFor(email);
+            Reloading(() => App.Device.Open(link));
             App.Until(() => App.Device.Find<TextView>("profileNameTextView")?.Text == "Quinn Test");
             Assert.Equal("Quick Sign-In successful!", LastToast());
+            App.Device.Open(link);
+            App.Until(() => LastToast() == "Quick Sign-In failed!");
+            Assert.Equal("Quinn", App.Locator.Account.CurrentUser.Value.FirstName);
             SignOut();
         }
 
@@ -167,13 +178,11 @@ namespace TALDANIA.Tests
 
             SignIn(email, Password);
             App.Until(() => App.Locator.Listener.ListeningPlaylist.Value?.QueuedStories.Value.Select(story => story.Id).SequenceEqual(new[] { 105 }) == true);
-            // Emptied again, so that no queued download is left for the next start (the signed-out app keeps the header).
-            App.Backend.Store.ApplyQueueEvents(App.Backend.BaseAddress.ToString(), token, new JsonObject {
-                ["list_type"] = "listening",
-                ["queue_events"] = new JsonArray(new JsonObject { ["action"] = "remove", ["story_id"] = 105 }),
-            });
             SignOut();
+            // The guest is a new listener with a queue of its own.
+            App.Until(() => App.Locator.Listener.ListeningPlaylist.Value?.QueuedStories.Value.Count == 0);
         }
+
         [Fact]
         public void GuestProfileOpensSignInScreensDonationAndMail()
         {
@@ -212,6 +221,16 @@ namespace TALDANIA.Tests
             App.Until(() => (bool)App.Backend.Store.CurrentListener(token)["wifi_story_download"]);
             Assert.True(Option(0).Checked && Option(2).Checked);
             SignOut();
+
+            // The guest has settings of its own, and its changes stay its own.
+            OpenProfile();
+            App.Device.Tap("PREFERENCES");
+            Assert.Equal(new[] { false, false, true }, Enumerable.Range(0, 3).Select(n => Option(n).Checked));
+            App.Device.Tap("switchButton", 2);
+            var guest = ((AccountService)App.Locator.AccountService).Token.Value.Value;
+            App.Until(() => !(bool)App.Backend.Store.CurrentListener(guest)["wifi_story_download"]);
+            Assert.True((bool)App.Backend.Store.CurrentListener(token)["wifi_story_download"]);
+            App.Home();
         }
 
         [Fact]
@@ -223,8 +242,11 @@ namespace TALDANIA.Tests
             Assert.Null(App.Device.Find("layout_tut1"));
             OpenProfile();
             App.Device.Tap("PREFERENCES");
+            var homes = Platform.Activities.Count;
             App.Device.Tap("viewTutorialButton");
             App.Until(() => App.Device.Find("layout_tut1") != null);
+            // One new Home in place of the one finished.
+            Assert.Equal(homes, Platform.Activities.Count);
             App.Home();
         }
 
@@ -237,8 +259,7 @@ namespace TALDANIA.Tests
             App.Backend.Store.Subscribe(token, new JsonObject { ["taxonomy_type"] = "podcast", ["taxonomy_id"] = podcast.Id });
             SignIn(email, Password);
             OpenProfile();
-            App.Until(() => App.Device.Find<TextView>("subsHeaderType", 0).Text == "1");
-            Assert.Equal("0", App.Device.Find<TextView>("subsHeaderType", 1).Text);
+            App.Until(() => App.Device.Find<TextView>("subsHeaderType", 0).Text == "1" && App.Device.Find<TextView>("subsHeaderType", 1).Text == "0");
 
             App.Device.Tap("accordianHeaderwas", 0);
             Assert.Equal(podcast.Name, App.Device.Find<TextView>("itemname").Text);

@@ -70,6 +70,9 @@ namespace TALDANIA.Tests
             var ad = player.PlayingAd.Value;
             App.Until(() => device.Find<TextView>("currentStoryTitleText")?.Text == ad.SponsorName);
             Assert.Equal(ad.ImageUrl, device.Find<ImageView>("currentStoryImageView").ImageUrl);
+            // "View ad" opens the sponsor's page, and only that.
+            device.Tap("currentStoryViewStory");
+            Assert.Equal(ad.CtaUrl, Platform.OpenedOutside.Last().Data.ToString());
 
             // Seeking is refused while the ad plays.
             player.SeekToPosition(0.95);
@@ -77,6 +80,7 @@ namespace TALDANIA.Tests
 
             App.Until(() => player.PlayingAd.Value == null && player.PlayingChannel.Value, 30);
             App.Until(() => IsPlayingLive() && Position() > TimeSpan.FromSeconds(1));
+            Assert.IsType<MyQueueActivity>(device.TopActivity);
             var impression = ad.ConfirmationUrls[0].Split("imp=")[1].Split('&')[0];
             string[] Hits() => App.Backend.TrackingHits.Where(url => url.Contains($"imp={impression}&"))
                 .Select(url => url.Split("ev=")[1]).ToArray();

@@ -72,6 +72,7 @@ namespace TALDANIA.Tests
             App.Until(() => device.Count("story_toggleQueue") > 2);
             device.Tap("story_toggleQueue", 2);
             App.Until(() => Queue().Length == 1);
+            Assert.Equal("snackbar: \"Story added to queue\"", device.Screen().Split('\n').Single(line => line.StartsWith("snackbar")));
             var next = Queue()[0];
 
             device.Tap("story_play", 0);

@@ -336,18 +336,18 @@ namespace TALDANIA.Droid.Fragments.PlayerFragments
         }
 
         /// <summary>
-        /// Attaches three subscriptions at once; whichever of story, channel or ad is currently
-        /// active triggers its own navigation.
+        /// Reads story, channel and ad once at the tap; whichever of them is active then triggers
+        /// its own navigation.
         /// </summary>
         void ViewStoryClick(object o, EventArgs ea) {
-            DisposeBag.Add(listening.Player.PlayingStory.Where(story => story != null).Select(story => ViewModelLocator.ForStory(story))
+            DisposeBag.Add(listening.Player.PlayingStory.Take(1).Where(story => story != null).Select(story => ViewModelLocator.ForStory(story))
                            .Subscribe(storyViewModel => {
                                if (storyViewModel != null) {
                                    var myQueueActiivty = Context as MyQueueActivity;
                                    myQueueActiivty?.ViewStory(storyViewModel);
                                }
                            }));
-            DisposeBag.Add(listening.Player.PlayingChannel.Subscribe(playingChannel => {
+            DisposeBag.Add(listening.Player.PlayingChannel.Take(1).Subscribe(playingChannel => {
                 if (playingChannel) {
                     var myQueueActiivty = Context as MyQueueActivity;
                     myQueueActiivty?.ViewChannel();

@@ -86,6 +86,10 @@ namespace TALDANIA.Droid.Fragments.ProfileTabFragments
 
         public void BindData()
         {
+            // A bind replaces the earlier one, whose disposable detaches its handlers.
+            DisposeBag?.Dispose();
+            DisposeBag = new DisposeBag();
+
             if (breakingNewsSwitchLabel != null) { breakingNewsSwitchLabel.Text = "Breaking News"; }
             if (breakingNewsSwitch != null)
             {
@@ -114,9 +118,10 @@ namespace TALDANIA.Droid.Fragments.ProfileTabFragments
                 viewTutorial.Click += ViewTutorial_Click;
             }
 
-            // One disposable detaches all three switch handlers; it assumes every switch was found
-            // in the layout.
+            // One disposable detaches all three switch handlers and the tutorial handler; it
+            // assumes every switch was found in the layout.
             DisposeBag.Add(System.Reactive.Disposables.Disposable.Create(() => {
+                viewTutorial.Click -= ViewTutorial_Click;
                 announcementsSwitch.CheckedChange -= AnnouncementsSwitch_CheckedChange;
                 breakingNewsSwitch.CheckedChange -= BreakingNewsSwitch_CheckedChange;
                 downloadSwitch.CheckedChange -= DownloadSwitch_CheckedChange;

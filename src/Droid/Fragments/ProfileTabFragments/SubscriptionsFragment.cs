@@ -25,7 +25,8 @@ namespace TALDANIA.Droid.Fragments.ProfileTabFragments
     public class SubscriptionsFragment : BaseFragment
     {
         /// <summary>
-        /// This bag is never disposed in this class, so its subscriptions outlive the view.
+        /// Replaced on each BindData; otherwise never disposed in this class, so its subscriptions
+        /// outlive the view.
         /// </summary>
         DisposeBag DisposeBag = new DisposeBag();
         TALDANIA.ViewModel.ListenerViewModel listener = ViewModelLocator.SharedInstance.Listener;
@@ -71,6 +72,9 @@ namespace TALDANIA.Droid.Fragments.ProfileTabFragments
 
         public void BindData()
         {
+            DisposeBag?.Dispose();
+            DisposeBag = new DisposeBag();
+
             if (podcastsAccordian != null)
             {
                 BindAccordian(podcastsAccordian, podcastsViewHolder, AccordianType.Podcasts);
