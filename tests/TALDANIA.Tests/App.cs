@@ -21,7 +21,7 @@ namespace TALDANIA.Tests
         static readonly Lazy<Backend> backend = new Lazy<Backend>(() => {
             var started = Backend.Start();
             HttpClient.DefaultProxy = new WebProxy(started.BaseAddress);
-            SimpleIoc.Default.Register<HttpClient>(() => new HttpClient { BaseAddress = started.ApiAddress });
+            SimpleIoc.Default.Register<HttpClient>(() => new HttpClient(new Platform.HttpHandler()) { BaseAddress = started.ApiAddress });
             return started;
         });
 

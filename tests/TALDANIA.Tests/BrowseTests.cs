@@ -224,27 +224,28 @@ namespace TALDANIA.Tests
         }
 
         [Fact]
-        public void AuthorStoriesPageWithoutRepeatsAndStopGrowingAtTheEnd()
+        public void ScrollingAnAuthorsStoriesLoadsTheNextPageWithoutRepeatsAndStopsAtTheEnd()
         {
             App.Home();
-            var author = catalogue.Authors.Single(a => a.Name == "Tomas Lindqvist");
+            Device.Tap("navigation_podcasts");
+            App.Until(() => Device.Count("podcast_name") > 1);
+            Device.Tap("podcast_name", 1);
+            App.Until(() => Device.Count("authorNameTextView") > 1);
+            var author = catalogue.Authors.Single(a => a.Name.ToUpper() == Text("authorNameTextView", 1));
             var expected = Headlines(s => s.AuthorIds.Contains(author.Id));
-            Assert.Equal(5, expected.Length);
-            var viewModel = App.Locator.ForAuthor(new Author { Id = author.Id, Name = author.Name });
-            var fetch = new Subject<int>();
-            var lists = new System.Collections.Generic.List<string[]>();
-            using (viewModel.Stories(fetch).Subscribe(list => lists.Add(list.Select(s => s.Story.Value.TeaserTitle).ToArray())))
-            {
-                // Pages of 2 give 2, 4, then a partial page 5; asking again gives nothing new.
-                var sizes = new[] { 2, 4, 5, 5 };
-                for (var i = 0; i < sizes.Length; i++)
-                {
-                    fetch.OnNext(2);
-                    App.Until(() => lists.Count == i + 1);
-                    Assert.Equal(sizes[i], lists[i].Length);
-                }
-            }
-            Assert.Equal(expected, lists.Last());
+            Assert.Equal(21, expected.Length);
+            Device.Tap("authorNameTextView", 1);
+            App.Until(() => Device.Find("authorDetailSeeMoreButton") != null);
+            Device.Tap("authorDetailSeeMoreButton");
+
+            // Pages of 20: the second holds one story; scrolling again asks past it and adds nothing.
+            App.Until(() => Device.Count("story_headline_small") == 20);
+            Device.Scroll("stories_recyclerview");
+            App.Until(() => Device.Count("story_headline_small") == 21);
+            Device.Scroll("stories_recyclerview");
+            Device.Wait(TimeSpan.FromSeconds(1));
+            Assert.Equal(expected, Texts("story_headline_small"));
+            App.Home();
         }
     }
 }

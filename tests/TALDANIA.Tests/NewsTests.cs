@@ -41,23 +41,17 @@ namespace TALDANIA.Tests
         }
 
         [Fact]
-        public void PagesFollowOnWithoutRepeatsPastAShortLastPage()
+        public void ScrollingToTheEndLoadsTheNextPageWithoutRepeatsPastAShortLastPage()
         {
-            var fetch = new Subject<int>();
-            IList<StoryViewModel> shown = null;
-            var emissions = 0;
-            using (App.Locator.News.NewsStories(fetch).Subscribe(list => { shown = list; emissions++; }))
-            {
-                // 24 stories have an image and audio: pages of 10, 10 and 4, then the short page again.
-                for (var page = 1; page <= 4; page++)
-                {
-                    fetch.OnNext(10);
-                    App.Until(() => emissions == page);
-                }
-            }
-            var ids = shown.Select(story => Id(story)).ToList();
-            Assert.Equal(24, ids.Count);
-            Assert.Equal(ids.Count, ids.Distinct().Count());
+            OpenNews();
+            var device = App.Device;
+            var first = device.Count("story_headline_small");
+            // 40 stories have an image and audio: a page of 24, then a short page of 16; scrolling again adds nothing.
+            device.Scroll("storiesRecyclerView");
+            App.Until(() => device.Count("story_headline_small") == first + 16);
+            device.Scroll("storiesRecyclerView");
+            device.Wait(TimeSpan.FromSeconds(1));
+            Assert.Equal(first + 16, device.Count("story_headline_small"));
         }
 
         [Fact]

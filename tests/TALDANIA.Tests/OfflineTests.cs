@@ -55,6 +55,7 @@ namespace TALDANIA.Tests
                 App.Device.Tap("story_play");
                 App.Until(() => App.Locator.Player.PlayingStory.Value?.Id == Featured
                     && App.Locator.Player.PlayingAudio.Value?.Mp3Url == new Uri(AudioFile(Featured)).AbsoluteUri, 30);
+                App.Until(() => App.Locator.Player.CurrentPosition.Value > 0, 10);
                 App.Locator.Player.Pause();
             }
             finally

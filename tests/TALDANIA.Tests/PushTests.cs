@@ -101,7 +101,8 @@ namespace TALDANIA.Tests
         public void NewTokenReachesTheBackendOnceAPushOptionIsOn()
         {
             App.Home();
-            var token = App.Device.IssueToken();
+            // The phone gave the app its token at start.
+            var token = Firebase.Iid.FirebaseInstanceId.Instance.Token;
             Assert.Equal(token, App.Locator.DeviceService.RegisterForNotifications().Take(1).Wait());
             Assert.False(App.Backend.Store.DeviceTokens.ContainsKey(token));
 

@@ -28,7 +28,7 @@ namespace Com.Google.Android.Exoplayer2.Upstream
         public IDataSource CreateDataSource() => new DefaultDataSource(UserAgent);
     }
 
-    // Reads http(s) URLs with HttpClient (default handler, so HttpClient.DefaultProxy applies), and
+    // Reads http(s) URLs with HttpClient over the phone's network (HttpClient.DefaultProxy applies), and
     // file:// URIs or plain paths from disk.
     public class DefaultDataSource : Java.Lang.Object, IDataSource
     {
@@ -43,7 +43,7 @@ namespace Com.Google.Android.Exoplayer2.Upstream
         {
             if (uri.StartsWith("http://", StringComparison.OrdinalIgnoreCase) || uri.StartsWith("https://", StringComparison.OrdinalIgnoreCase))
             {
-                client = new HttpClient { Timeout = TimeSpan.FromSeconds(8) };
+                client = new HttpClient(new global::Android.App.Platform.HttpHandler()) { Timeout = TimeSpan.FromSeconds(8) };
                 // The proxy stands in for the network and serves plain http only (no CONNECT), so
                 // an https request goes to it as http.
                 var proxy = HttpClient.DefaultProxy;

@@ -41,10 +41,17 @@ namespace Emulator
             return token;
         }
 
+        /// <summary>As a phone's push service does, gives the app its first token once the phone has network.</summary>
+        void IssueFirstToken()
+        {
+            if (FirebaseInstanceId.Instance.Token == null && Platform.CurrentNetwork != Platform.Network.None)
+                IssueToken();
+        }
+
         static void StartAppService(Intent intent)
         {
             if (Platform.Application.StartService(intent) == null)
-                throw new InvalidOperationException("The app has no service with an intent filter for " + intent.Action);
+                throw new DeviceException("The app has no service with an intent filter for " + intent.Action);
         }
     }
 }

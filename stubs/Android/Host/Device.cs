@@ -15,6 +15,12 @@ using Android.Widget;
 
 namespace Emulator
 {
+    /// <summary>What the device cannot do as asked (no such view, a bad argument): the user's error, not the app's.</summary>
+    public class DeviceException : InvalidOperationException
+    {
+        public DeviceException(string message) : base(message) { }
+    }
+
     /// <summary>One device running one app: launches it, pumps its main looper, taps, types, goes back, changes the
     /// network and prints the screen. The Android state lives in <see cref="Platform"/>.</summary>
     public partial class Device
@@ -28,8 +34,9 @@ namespace Emulator
         /// <summary>The started device (null before Start).</summary>
         public static Device Current => current;
 
-        /// <summary>Creates the app's [Application] class, runs its OnCreate and pumps. A second call returns the same device.</summary>
-        public static Device Start(Assembly app)
+        /// <summary>Creates the app's [Application] class, runs its OnCreate and pumps, on a phone with that network from
+        /// the start ("wifi", "cell" or "none"). A second call returns the same device.</summary>
+        public static Device Start(Assembly app, string network = "wifi")
         {
             lock (gate)
             {
@@ -37,10 +44,12 @@ namespace Emulator
                 Platform.AppAssembly = app;
                 var beside = Path.Combine(Path.GetDirectoryName(app.Location) ?? AppContext.BaseDirectory, "Resources");
                 if (Directory.Exists(beside)) Platform.ResourcesDirectory = beside;
+                Platform.SetNetwork(NetworkNamed(network));
                 var device = new Device();
                 Platform.StartApplication();
                 current = device;
                 device.Pump();
+                device.IssueFirstToken();
                 return device;
             }
         }
@@ -133,7 +142,7 @@ namespace Emulator
         static int IdOf(string idName)
         {
             var id = Platform.ResourceId("id", idName);
-            if (id == 0) throw new ArgumentException($"The app has no id named '{idName}'.", nameof(idName));
+            if (id == 0) throw new DeviceException($"The app has no id named '{idName}'.");
             return id;
         }
 
@@ -182,7 +191,7 @@ namespace Emulator
             view = VisibleViews().OfType<TextView>().Where(t => Same(t.Text, idOrText)).Skip(n).FirstOrDefault();
             if (view != null) { Click(view); Pump(); return; }
 
-            throw new InvalidOperationException($"Nothing to tap named '{idOrText}' (#{n}). Screen:\n{Screen()}");
+            throw new DeviceException($"Nothing to tap named '{idOrText}' (#{n}). Screen:\n{Screen()}");
         }
 
         static bool Same(string shown, string wanted) => string.Equals(shown?.Trim(), wanted, StringComparison.OrdinalIgnoreCase);
@@ -200,8 +209,18 @@ namespace Emulator
         {
             Mark();
             Pump();
-            var view = Find(idName) as TextView ?? throw new InvalidOperationException($"No visible text field '{idName}'. Screen:\n{Screen()}");
+            var view = Find(idName) as TextView ?? throw new DeviceException($"No visible text field '{idName}'. Screen:\n{Screen()}");
             view.Text = text;
+            Pump();
+        }
+
+        /// <summary>Scrolls the visible list with that id name to its end, as a finger does, then pumps.</summary>
+        public void Scroll(string idName)
+        {
+            Mark();
+            Pump();
+            var list = Find(idName) as Android.Support.V7.Widget.RecyclerView ?? throw new DeviceException($"No visible list '{idName}'. Screen:\n{Screen()}");
+            list.ScrollToEnd();
             Pump();
         }
 
@@ -220,14 +239,20 @@ namespace Emulator
         public void SetNetwork(string network)
         {
             Mark();
+            Platform.SetNetwork(NetworkNamed(network));
+            Pump();
+            IssueFirstToken();
+        }
+
+        static Platform.Network NetworkNamed(string network)
+        {
             switch ((network ?? "").Trim().ToLowerInvariant())
             {
-                case "wifi": Platform.SetNetwork(Platform.Network.Wifi); break;
-                case "cell": Platform.SetNetwork(Platform.Network.Cell); break;
-                case "none": Platform.SetNetwork(Platform.Network.None); break;
-                default: throw new ArgumentException("network is wifi, cell or none", nameof(network));
+                case "wifi": return Platform.Network.Wifi;
+                case "cell": return Platform.Network.Cell;
+                case "none": return Platform.Network.None;
+                default: throw new DeviceException("network is wifi, cell or none");
             }
-            Pump();
         }
 
         // ------------------------------------------------------------ the screen

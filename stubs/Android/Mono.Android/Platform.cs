@@ -4,8 +4,12 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Http;
+using System.Net.Sockets;
 using System.Reflection;
 using System.Threading;
+using System.Threading.Tasks;
 using System.Xml.Linq;
 using Android.Content;
 using Android.Content.Res;
@@ -173,6 +177,8 @@ namespace Android.App
 
         public static Application StartApplication()
         {
+            WebRequest.RegisterPrefix("http://", new WebRequests());
+            WebRequest.RegisterPrefix("https://", new WebRequests());
             Directory.CreateDirectory(FilesDirectory);
             Environment.SetEnvironmentVariable("XDG_DOCUMENTS_DIR", Path.GetFullPath(FilesDirectory));
             var type = AppTypes.FirstOrDefault(t => typeof(Application).IsAssignableFrom(t) && t.GetCustomAttribute<ApplicationAttribute>() != null);
@@ -326,6 +332,41 @@ namespace Android.App
             if (CurrentNetwork == network) return;
             CurrentNetwork = network;
             SendBroadcast(new Intent(Android.Net.ConnectivityManager.ConnectivityAction));
+        }
+
+        /// <summary>A connection opened while the phone has no network fails, as on a phone.</summary>
+        static void ThrowIfNoNetwork()
+        {
+            if (CurrentNetwork == Network.None)
+                throw new HttpRequestException("Unable to resolve host: no network", new SocketException((int)SocketError.NetworkUnreachable));
+        }
+
+        /// <summary>The phone's network for HttpClient.</summary>
+        public class HttpHandler : DelegatingHandler
+        {
+            public HttpHandler() : base(new HttpClientHandler()) { }
+
+            protected override Task<HttpResponseMessage> SendAsync(HttpRequestMessage request, CancellationToken cancellationToken)
+            {
+                ThrowIfNoNetwork();
+                return base.SendAsync(request, cancellationToken);
+            }
+
+            protected override HttpResponseMessage Send(HttpRequestMessage request, CancellationToken cancellationToken)
+            {
+                ThrowIfNoNetwork();
+                return base.Send(request, cancellationToken);
+            }
+        }
+
+        /// <summary>The phone's network for WebRequest and WebClient (registered for http:// and https:// at start).</summary>
+        class WebRequests : IWebRequestCreate
+        {
+            public WebRequest Create(Uri uri)
+            {
+                ThrowIfNoNetwork();
+                return WebRequest.CreateDefault(uri);
+            }
         }
 
         // ---------------------------------------------------------------- shared preferences
