@@ -154,10 +154,10 @@ public partial class Store
         int value = Int(body, "value") ?? 0;
         Func<StoryData, bool> match = term switch
         {
-            "authors.id" or "author" or "authors" => s => s.AuthorIds.Contains(value),
+            "authors.id" => s => s.AuthorIds.Contains(value),
             "series.id" or "series" => s => s.SeriesIds.Contains(value),
-            "podcasts.id" or "podcast" or "podcasts" => s => s.PodcastIds.Contains(value),
-            "tags.id" or "tag" or "tags" => s => s.TagIds.Contains(value),
+            "podcasts.id" or "podcast" => s => s.PodcastIds.Contains(value),
+            "tags.id" or "tag" => s => s.TagIds.Contains(value),
             _ => throw new ApiError(422, $"Unknown search term '{term}'.")
         };
         lock (gate)

@@ -33,7 +33,6 @@ public partial class Store
     readonly Dictionary<int, UserRec> users = new();
     readonly Dictionary<string, TokenRec> tokens = new();
     readonly List<MagicRec> magicTokens = new();
-    readonly List<(string To, string Link)> outbox = new();
     readonly Dictionary<string, string> deviceTokens = new();
     readonly Dictionary<int, Impression> impressions = new();
     readonly Dictionary<string, int> adRotation = new(StringComparer.OrdinalIgnoreCase);
@@ -57,8 +56,6 @@ public partial class Store
     /// <summary>Called with each magic sign-in link "sent" (the stand-in's e-mail).</summary>
     public Action<string, string> Mailed { get; set; }
 
-    public string LastMagicToken { get { lock (gate) return magicTokens.LastOrDefault()?.Token; } }
-
     /// <summary>The newest unused magic token issued for the user with this e-mail or phone, or null.</summary>
     public string MagicTokenFor(string emailOrPhone)
     {
@@ -69,22 +66,10 @@ public partial class Store
         }
     }
 
-    /// <summary>The listener id each registered push token belongs to.</summary>
-    public int? ListenerForDeviceToken(string token)
-    {
-        lock (gate) return token != null && deviceTokens.TryGetValue(token, out var v) ? int.Parse(v.Split(':')[0]) : null;
-    }
-
     public IReadOnlyList<string> TrackingHits { get { lock (gate) return trackingHits.ToArray(); } }
 
     // The registered push tokens, each with "listener id:platform:app environment".
     public IReadOnlyDictionary<string, string> DeviceTokens { get { lock (gate) return new Dictionary<string, string>(deviceTokens); } }
-
-    public JsonArray Outbox()
-    {
-        lock (gate)
-            return new JsonArray(outbox.Select(m => (JsonNode)new JsonObject { ["to"] = m.To, ["link"] = m.Link }).ToArray());
-    }
 
     // ---- identity --------------------------------------------------------------------------
 
@@ -217,7 +202,6 @@ public partial class Store
                 var magic = new MagicRec { Token = NewSecret(), UserId = user.Id, Expires = DateTimeOffset.UtcNow.AddMinutes(30) };
                 magicTokens.Add(magic);
                 var link = "https://auth.radiostation.example/login/" + magic.Token;
-                outbox.Add((to, link));
                 Mailed?.Invoke(to, link);
             }
             return new JsonObject();
@@ -301,7 +285,6 @@ public partial class Store
     static string Kind(string kind)
     {
         var k = (kind ?? "").Trim().ToLowerInvariant();
-        if (k is "podcasts" or "authors") k = k[..^1];
         return k is "podcast" or "author" or "series" ? k : null;
     }
 

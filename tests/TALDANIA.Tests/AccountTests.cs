@@ -213,10 +213,8 @@ namespace TALDANIA.Tests
             Switch Option(int n) => App.Device.Find<Switch>("switchButton", n);
             Assert.Equal(new[] { false, true, false }, Enumerable.Range(0, 3).Select(n => Option(n).Checked));
 
-            var pushToken = Firebase.Iid.FirebaseInstanceId.Instance.Token ?? App.Device.IssueToken();
             App.Device.Tap("switchButton", 0);
             App.Until(() => (bool)App.Backend.Store.CurrentListener(token)["push_breaking"]);
-            Assert.NotNull(App.Backend.Store.ListenerForDeviceToken(pushToken));
             App.Device.Tap("switchButton", 2);
             App.Until(() => (bool)App.Backend.Store.CurrentListener(token)["wifi_story_download"]);
             Assert.True(Option(0).Checked && Option(2).Checked);

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reactive.Linq;
-using System.Reactive.Subjects;
 using Android.App;
 using Android.Webkit;
 using Android.Widget;
@@ -132,7 +131,7 @@ namespace TALDANIA.Tests
 
             device.Tap("story_image");
             Assert.IsType<ImageDetailActivity>(device.TopActivity);
-            App.Until(() => device.Find<TextView>("image_detail_counter").Text == "1 of 3");
+            App.Until(() => device.Find<TextView>("image_detail_caption").Text == "City council approves new transit plan");
             device.Back();
 
             var author = device.Find<TextView>("authorNameTextView").Text;

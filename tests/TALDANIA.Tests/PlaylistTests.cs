@@ -16,7 +16,7 @@ namespace TALDANIA.Tests
             var playlist = new Playlist();
             Assert.True(playlist.AddStory(StoryWith(1)).Wait());
             Assert.True(playlist.AddStory(StoryWith(2), 0).Wait());
-            Assert.True(playlist.AddStory(StoryWith(3), 2).Wait());
+            Assert.True(playlist.AddStory(StoryWith(3), 5).Wait());
             Assert.False(playlist.AddStory(StoryWith(1)).Wait());
 
             Assert.Equal(new[] { 2, 1, 3 }, Ids(playlist));

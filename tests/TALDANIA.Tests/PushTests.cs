@@ -37,15 +37,6 @@ namespace TALDANIA.Tests
             App.Device.Tap("TALDANIA", index);
         }
 
-        /// <summary>
-        /// Leaves the Home screens that notifications opened on the stack: finishing one would
-        /// destroy the player service (HomeContentActivity.OnDestroy), which the other tests use.
-        /// </summary>
-        static void BackToFirstHome()
-        {
-            App.Home();
-        }
-
         [Fact]
         public void PushedStoryOpensItsPageAndRemovesTheNotification()
         {
@@ -60,7 +51,7 @@ namespace TALDANIA.Tests
             Assert.IsType<HomeContentActivity>(App.Device.TopActivity);
             Assert.DoesNotContain(Notifications(), n => n.Value.Text == "Breaking: transit");
 
-            BackToFirstHome();
+            App.Home();
         }
 
         [Fact]
@@ -76,7 +67,7 @@ namespace TALDANIA.Tests
             App.Until(() => App.Device.Count("story_headline_small") > 0);
             Assert.Equal("News", App.Device.Find<TextView>("toolbar_text_view").Text);
 
-            BackToFirstHome();
+            App.Home();
             Platform.CancelNotification(Notifications().Single(n => n.Value.Text == "Pledge drive today").Key);
         }
 
@@ -94,7 +85,7 @@ namespace TALDANIA.Tests
             App.Until(() => App.Device.TopActivity is HomeContentActivity && App.Device.Count("story_headline") > 0
                 && App.Device.Find<TextView>("story_headline").Text == story.Title);
 
-            BackToFirstHome();
+            App.Home();
         }
 
         [Fact]
@@ -118,7 +109,8 @@ namespace TALDANIA.Tests
             App.Until(() => !App.Locator.Listener.PushBreakingNews);
             App.Device.Tap("navigation_news");
         }
-            static MediaSessionCompat Session => MediaSessionCompat.Current;
+
+        static MediaSessionCompat Session => MediaSessionCompat.Current;
 
         static bool Playing => App.Locator.Player.IsPlaying.Take(1).Wait();
 

@@ -22,7 +22,6 @@ namespace TALDANIA.Droid.Activities
         ImageView image;
         TextView caption;
         TextView provider;
-        TextView counter;
         IList<Asset> images = new List<Asset>();
         int current;
 
@@ -34,7 +33,6 @@ namespace TALDANIA.Droid.Activities
             image = FindViewById<ImageView>(Resource.Id.image_detail_image);
             caption = FindViewById<TextView>(Resource.Id.image_detail_caption);
             provider = FindViewById<TextView>(Resource.Id.image_detail_provider);
-            counter = FindViewById<TextView>(Resource.Id.image_detail_counter);
 
             var theme = TALDANIAThemeHelper.GetInstance(this);
             theme.ThemeTextView(caption, TALDANIAThemeHelper.TextStyle.ImageCaptionWhite);
@@ -75,7 +73,6 @@ namespace TALDANIA.Droid.Activities
             Glide.With(this).Load(ImageHelper.ImageUrlFromAsset(asset, 1200)).Into(image);
             caption.Text = asset.Caption;
             provider.Text = asset.Provider;
-            counter.Text = $"{index + 1} of {images.Count}";
         }
     }
 }

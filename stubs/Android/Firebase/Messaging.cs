@@ -11,12 +11,10 @@ namespace Firebase.Messaging
     public class RemoteMessage : Java.Lang.Object, IParcelable
     {
         public IDictionary<string, string> Data { get; }
-        public string MessageId { get; }
 
         public RemoteMessage(IDictionary<string, string> data)
         {
             Data = new Dictionary<string, string>(data);
-            MessageId = Guid.NewGuid().ToString("N");
         }
     }
 

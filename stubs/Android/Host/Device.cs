@@ -31,9 +31,6 @@ namespace Emulator
 
         Device() { }
 
-        /// <summary>The started device (null before Start).</summary>
-        public static Device Current => current;
-
         /// <summary>Creates the app's [Application] class, runs its OnCreate and pumps, on a phone with that network from
         /// the start ("wifi", "cell" or "none"). A second call returns the same device.</summary>
         public static Device Start(Assembly app, string network = "wifi")

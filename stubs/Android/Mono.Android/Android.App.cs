@@ -14,7 +14,6 @@ namespace Android.App
         public Application() { }
         public Application(IntPtr handle, JniHandleOwnership transfer) { }
         public virtual void OnCreate() { }
-        public virtual void OnTerminate() { }
     }
 
     internal enum LifecycleState { Initialized, Created, Started, Resumed, Paused, Stopped, Destroyed }
@@ -30,7 +29,6 @@ namespace Android.App
         public Intent Intent { get; set; }
         public bool IsFinishing { get; internal set; }
         public bool IsDestroyed => State == LifecycleState.Destroyed;
-        public bool IsResumed => State == LifecycleState.Resumed;
         public string Title { get; set; }
         public Application Application => Platform.Application;
         public LayoutInflater LayoutInflater => LayoutInflater.From(this);
@@ -75,7 +73,6 @@ namespace Android.App
         public virtual void Finish() => Platform.FinishActivity(this);
         public virtual void OnBackPressed() => Finish();
         public void OverridePendingTransition(int enterAnim, int exitAnim) => PendingTransition = (enterAnim, exitAnim);
-        public void RunOnUiThread(Action action) => Looper.MainLooper.Post(action);
 
         /// <summary>Layout hook: called by LayoutInflater for a &lt;fragment&gt; element; returns the fragment's view.</summary>
         protected internal virtual View OnCreateFragmentView(string className, int id, ViewGroup parent) => null;
@@ -106,7 +103,6 @@ namespace Android.App
         public virtual void OnDestroy() { }
         public virtual StartCommandResult OnStartCommand(Intent intent, StartCommandFlags flags, int startId) => StartCommandResult.Sticky;
         public abstract IBinder OnBind(Intent intent);
-        public virtual bool OnUnbind(Intent intent) => false;
 
         public void StartForeground(int id, Notification notification)
         {
@@ -147,8 +143,6 @@ namespace Android.App
             new PendingIntent(Kind.Activity, context, requestCode, intent, flags);
         public static PendingIntent GetBroadcast(Context context, int requestCode, Intent intent, PendingIntentFlags flags) =>
             new PendingIntent(Kind.Broadcast, context, requestCode, intent, flags);
-        public static PendingIntent GetService(Context context, int requestCode, Intent intent, PendingIntentFlags flags) =>
-            new PendingIntent(Kind.Service, context, requestCode, intent, flags);
 
         public void Send()
         {
@@ -200,7 +194,6 @@ namespace Android.App
         readonly Platform.ShownDialog shown;
         internal AlertDialog(Platform.ShownDialog shown) { this.shown = shown; }
 
-        public bool IsShowing => Platform.Dialogs.Contains(shown);
         public void Show() => Platform.ShowDialog(shown);
         public void Dismiss() => shown.Dismiss();
 

@@ -115,13 +115,10 @@ namespace Android.Content
         public Intent PutExtra(string name, int value) => Put(name, value);
         public Intent PutExtra(string name, string[] value) => Put(name, value);
         public Intent PutExtra(string name, IParcelable value) => Put(name, value);
-        public Intent PutExtras(Bundle b) { if (b != null) foreach (var kv in b.Values) Put(kv.Key, kv.Value); return this; }
 
         public string GetStringExtra(string name) => extras?.Get(name) as string;
         public int GetIntExtra(string name, int defaultValue) => extras?.Get(name) is int i ? i : defaultValue;
-        public string[] GetStringArrayExtra(string name) => extras?.Get(name) as string[];
         public Java.Lang.Object GetParcelableExtra(string name) => extras?.Get(name) as Java.Lang.Object;
-        public bool HasExtra(string name) => extras?.ContainsKey(name) == true;
 
         public Intent SetAction(string action) { Action = action; return this; }
         public Intent SetType(string type) { Type = type; return this; }
@@ -259,7 +256,6 @@ namespace Android.Content.Res
         public Android.Util.DisplayMetrics DisplayMetrics { get; } = new Android.Util.DisplayMetrics();
         public string GetString(int id) => Platform.GetString(id);
         public int GetColor(int id) => Platform.GetColor(id);
-        public string GetResourceEntryName(int id) => Platform.ResourceName(id);
         public Configuration Configuration { get; } = new Configuration();
 
         public class NotFoundException : System.Exception
@@ -271,8 +267,6 @@ namespace Android.Content.Res
     public class Configuration : Java.Lang.Object
     {
         public int SmallestScreenWidthDp { get; set; } = 360;
-        public int ScreenWidthDp { get; set; } = 360;
-        public int ScreenHeightDp { get; set; } = 640;
     }
 
     public sealed class AssetManager : Java.Lang.Object

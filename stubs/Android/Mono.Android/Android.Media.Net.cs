@@ -12,7 +12,7 @@ namespace Android.Media
     public enum AudioUsageKind { Unknown = 0, Media = 1 }
     public enum AudioContentType { Unknown = 0, Speech = 1, Music = 2 }
 
-    /// <summary>Audio focus is always granted; the device can take it away through <see cref="ChangeFocus"/>.</summary>
+    /// <summary>Audio focus is always granted.</summary>
     public class AudioManager : Java.Lang.Object
     {
         public const string ActionAudioBecomingNoisy = "android.media.AUDIO_BECOMING_NOISY";
@@ -31,13 +31,6 @@ namespace Android.Media
         {
             if (FocusHolder == l) FocusHolder = null;
             return AudioFocusRequest.Granted;
-        }
-
-        /// <summary>Tells the focus holder (on the main looper) that focus changed.</summary>
-        public void ChangeFocus(AudioFocus change)
-        {
-            var holder = FocusHolder;
-            if (holder != null) Android.OS.Looper.MainLooper.Post(() => holder.OnAudioFocusChange(change));
         }
 
         public interface IOnAudioFocusChangeListener
@@ -65,7 +58,6 @@ namespace Android.Net
         public string Fragment { get; }
         public string SchemeSpecificPart { get; }
         public IList<string> PathSegments => (Path ?? "").Split('/', StringSplitOptions.RemoveEmptyEntries).ToList();
-        public string LastPathSegment => PathSegments.LastOrDefault();
 
         public static Uri Parse(string uriString)
         {
@@ -98,18 +90,6 @@ namespace Android.Net
             return new Uri(text, scheme, null, null, null, fragment, ssp);
         }
 
-        public string GetQueryParameter(string key)
-        {
-            if (Query == null) return null;
-            foreach (var pair in Query.Split('&'))
-            {
-                var eq = pair.IndexOf('=');
-                var k = System.Uri.UnescapeDataString(eq < 0 ? pair : pair.Substring(0, eq));
-                if (k == key) return eq < 0 ? "" : System.Uri.UnescapeDataString(pair.Substring(eq + 1).Replace('+', ' '));
-            }
-            return null;
-        }
-
         public override string ToString() => text;
         public override bool Equals(object obj) => obj is Uri u && u.text == text;
         public override int GetHashCode() => text.GetHashCode();
@@ -121,9 +101,7 @@ namespace Android.Net
     {
         public NetworkInfo(ConnectivityType type) { Type = type; }
         public bool IsConnected => true;
-        public bool IsConnectedOrConnecting => true;
         public ConnectivityType Type { get; }
-        public string TypeName => Type == ConnectivityType.Wifi ? "WIFI" : "MOBILE";
     }
 
     /// <summary>Answers from the device's network (Platform.CurrentNetwork).</summary>

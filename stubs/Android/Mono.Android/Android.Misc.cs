@@ -1,5 +1,5 @@
-// Stand-in for Mono.Android: Android.Text, Android.Graphics, Android.Util, Android.Webkit, Android.Provider,
-// Android.Preferences and the anchor types of namespaces the app imports without using.
+// Stand-in for Mono.Android: Android.Text, Android.Graphics, Android.Util, Android.Webkit, Android.Provider
+// and the anchor types of namespaces the app imports without using.
 using System;
 using System.Collections.Generic;
 using Android.App;
@@ -66,13 +66,7 @@ namespace Android.Graphics
         public Color(int argb) { this.argb = argb; }
         public Color(int r, int g, int b) : this(unchecked((int)0xFF000000) | (r << 16) | (g << 8) | b) { }
         public byte A => (byte)(argb >> 24);
-        public byte R => (byte)(argb >> 16);
-        public byte G => (byte)(argb >> 8);
-        public byte B => (byte)argb;
         public int ToArgb() => argb;
-        public static Color Black => new Color(unchecked((int)0xFF000000));
-        public static Color White => new Color(unchecked((int)0xFFFFFFFF));
-        public static Color Transparent => new Color(0);
         public override string ToString() => "#" + ((uint)argb).ToString("X8");
     }
 
@@ -102,7 +96,6 @@ namespace Android.Graphics
             readonly string name;
             Config(string name) { this.name = name; }
             public static Config Rgb565 { get; } = new Config("RGB_565");
-            public static Config Argb8888 { get; } = new Config("ARGB_8888");
             public override string ToString() => name;
         }
     }
@@ -134,25 +127,18 @@ namespace Android.Graphics.Drawables
 
 namespace Android.Util
 {
-    /// <summary>The app's log, kept in memory (last 2000 lines); set TALDANIA_LOG=1 to echo it to stderr.</summary>
+    /// <summary>The app's log: set TALDANIA_LOG=1 to echo it to stderr.</summary>
     public static class Log
     {
         static readonly bool echo = Environment.GetEnvironmentVariable("TALDANIA_LOG") == "1";
-        public static readonly List<string> Lines = new List<string>();
 
         static int Write(string level, string tag, string msg)
         {
             var line = level + "/" + tag + ": " + msg;
-            lock (Lines)
-            {
-                Lines.Add(line);
-                if (Lines.Count > 2000) Lines.RemoveAt(0);
-            }
             if (echo) Console.Error.WriteLine(line);
             return line.Length;
         }
 
-        public static int Debug(string tag, string msg) => Write("D", tag, msg);
         public static int Info(string tag, string msg) => Write("I", tag, msg);
         public static int Warn(string tag, string msg) => Write("W", tag, msg);
         public static int Error(string tag, string msg) => Write("E", tag, msg);
@@ -223,9 +209,5 @@ namespace Android.Provider
 
 namespace Android.Preferences
 {
-    public static class PreferenceManager
-    {
-        public static ISharedPreferences GetDefaultSharedPreferences(Context context) =>
-            Platform.GetSharedPreferences(Platform.PackageName + "_preferences");
-    }
+    public static class PreferenceManager { }
 }

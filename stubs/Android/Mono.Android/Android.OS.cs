@@ -25,8 +25,6 @@ namespace Android.OS
         public Bundle(Bundle other) { if (other != null) foreach (var kv in other.Values) Values[kv.Key] = kv.Value; }
 
         public int Size() => Values.Count;
-        public bool IsEmpty => Values.Count == 0;
-        public ICollection<string> KeySet() => Values.Keys;
         public bool ContainsKey(string key) => key != null && Values.ContainsKey(key);
         public void PutString(string key, string value) => Values[key] = value;
         public string GetString(string key) => Get(key) as string;
@@ -35,10 +33,6 @@ namespace Android.OS
         public int GetInt(string key, int defaultValue = 0) => Get(key) is int i ? i : defaultValue;
         public void PutBoolean(string key, bool value) => Values[key] = value;
         public bool GetBoolean(string key, bool defaultValue = false) => Get(key) is bool b ? b : defaultValue;
-        public void PutStringArray(string key, string[] value) => Values[key] = value;
-        public string[] GetStringArray(string key) => Get(key) as string[];
-        public void PutParcelable(string key, IParcelable value) => Values[key] = value;
-        public Java.Lang.Object GetParcelable(string key) => Get(key) as Java.Lang.Object;
         public object Get(string key) => key != null && Values.TryGetValue(key, out var v) ? v : null;
 
         public override string ToString() =>
@@ -72,7 +66,6 @@ namespace Android.OS
         /// thread-pool threads) count as the main one.</summary>
         public static Looper MyLooper() => current ?? MainLooper;
 
-        public bool IsCurrentThread => MyLooper() == this;
 
         /// <summary>True on the thread that is running this looper's tasks right now.</summary>
         internal bool IsRunningHere => current == this;
@@ -97,7 +90,6 @@ namespace Android.OS
             lock (gate) queue.RemoveAll(t => t.Token != null && t.Token.Equals(token));
         }
 
-        public bool HasPending { get { lock (gate) return queue.Count > 0; } }
 
         /// <summary>Time until the next task is due (zero when one is due now); null when the queue is empty.</summary>
         public TimeSpan? NextDue
@@ -186,8 +178,6 @@ namespace Android.OS
             Looper.Post(action, delayMillis, new Token(this, action));
             return true;
         }
-        public void RemoveCallbacks(Java.Lang.IRunnable r) => Looper.Remove(new Token(this, r));
-        public void RemoveCallbacksAndMessages(Java.Lang.Object token) => Looper.Remove(new Token(this, null));
 
         sealed class Token
         {
@@ -216,7 +206,6 @@ namespace Android.OS
 
         public Looper Looper => looper;
         public bool Quit() { looper.Quit(); return true; }
-        public bool QuitSafely() => Quit();
     }
 
     public enum BuildVersionCodes
@@ -226,7 +215,6 @@ namespace Android.OS
 
     public static class Build
     {
-        public static string Manufacturer => "Emulator";
         public static string Model => "TALDANIA Device";
 
         public static class VERSION

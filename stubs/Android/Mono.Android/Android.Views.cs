@@ -31,11 +31,9 @@ namespace Android.Views
         public ViewStates Visibility { get; set; }
         public bool Enabled { get; set; } = true;
         public bool Selected { get; set; }
-        public bool Clickable { get; set; } = true;
         public Java.Lang.Object Tag { get; set; }
         public ViewGroup Parent { get; internal set; }
         public float RotationX { get; set; }
-        public float Alpha { get; set; } = 1f;
         public Animations.Animation Animation { get; set; }
         public DrawingCacheQuality DrawingCacheQuality { get; set; }
         public int BackgroundResource { get; private set; }
@@ -86,11 +84,8 @@ namespace Android.Views
         public T FindViewById<T>(int id) where T : View => (T)FindViewById(id);
 
         public void SetBackgroundResource(int resid) => BackgroundResource = resid;
-        public void SetBackgroundColor(Color color) { }
         public void SetOnTouchListener(IOnTouchListener l) => TouchListener = l;
         public void SetOnDragListener(IOnDragListener l) => DragListener = l;
-        public void StartAnimation(Animations.Animation animation) => Animation = animation;
-        public void ClearAnimation() => Animation = null;
 
         /// <summary>Starts a drag: the view's drag listener gets Started (at x = 0).</summary>
         public bool StartDrag(ClipData data, DragShadowBuilder shadowBuilder, Java.Lang.Object myLocalState, int flags)
@@ -146,7 +141,6 @@ namespace Android.Views
 
         public interface IOnTouchListener { bool OnTouch(View v, MotionEvent e); }
         public interface IOnDragListener { bool OnDrag(View v, DragEvent e); }
-        public interface IOnClickListener { void OnClick(View v); }
 
         public class TouchEventArgs : EventArgs
         {
@@ -188,7 +182,6 @@ namespace Android.Views
         public int ChildCount => children.Count;
         public View GetChildAt(int index) => index >= 0 && index < children.Count ? children[index] : null;
         public IReadOnlyList<View> Children => children;
-        public int IndexOfChild(View child) => children.IndexOf(child);
 
         public virtual void AddView(View child) => AddView(child, -1);
         public virtual void AddView(View child, int index)
@@ -205,7 +198,6 @@ namespace Android.Views
         {
             if (view != null && children.Remove(view)) view.Parent = null;
         }
-        public void RemoveViewAt(int index) => RemoveView(GetChildAt(index));
         public virtual void RemoveAllViews()
         {
             foreach (var c in children) c.Parent = null;
@@ -241,7 +233,6 @@ namespace Android.Views
         public class LayoutParams : Java.Lang.Object
         {
             public const int MatchParent = -1;
-            public const int FillParent = -1;
             public const int WrapContent = -2;
             public LayoutParams(int width, int height) { Width = width; Height = height; }
             public int Width { get; set; }

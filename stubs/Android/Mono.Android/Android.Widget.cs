@@ -55,9 +55,7 @@ namespace Android.Widget
         public void SetTextColor(ColorStateList colors) { TextColors = colors; TextColor = colors?.DefaultColor ?? 0; }
         public void SetAllCaps(bool allCaps) => AllCaps = allCaps;
         public void SetMaxLines(int maxLines) => MaxLines = maxLines;
-        public void SetText(int resId) => Text = Platform.GetString(resId);
         public void AddTextChangedListener(ITextWatcher watcher) { if (watcher != null) watchers.Add(watcher); }
-        public void RemoveTextChangedListener(ITextWatcher watcher) => watchers.Remove(watcher);
 
         public override string Describe() => Text.Length == 0 ? null : "\"" + Text + "\"";
     }
@@ -141,8 +139,6 @@ namespace Android.Widget
         public object ImageBitmap;
 
         public void SetImageResource(int resId) { ImageResource = resId; ImageUrl = null; ImageBitmap = null; }
-        public void SetImageBitmap(Bitmap bm) { ImageBitmap = bm; ImageResource = 0; ImageUrl = null; }
-        public void SetImageDrawable(Android.Graphics.Drawables.Drawable drawable) { ImageBitmap = drawable; ImageResource = 0; ImageUrl = null; }
 
         public override string Describe()
         {
@@ -171,7 +167,6 @@ namespace Android.Widget
 
         public int Progress { get; set; }
         public int Max { get; set; } = 100;
-        public bool Indeterminate { get; set; }
         public override string Describe() => "progress=" + Progress;
     }
 
@@ -194,7 +189,6 @@ namespace Android.Widget
         public ScrollView(Context context) : base(context) { }
         public ScrollView(Context context, IAttributeSet attrs) : base(context, attrs) { }
         public int ScrollY { get; private set; }
-        public void ScrollTo(int x, int y) => ScrollY = y;
     }
 
     public class LinearLayout : ViewGroup

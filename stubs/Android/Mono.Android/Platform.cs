@@ -170,11 +170,11 @@ namespace Android.App
             throw new MissingMethodException(type.FullName + " has no constructor the platform can call");
         }
 
-        /// <summary>Creates the app's [Application] class (or a plain Application) and runs its OnCreate.</summary>
         /// <summary>The app's private files folder (Android's Context.FilesDir, where Xamarin puts the Personal folder),
         /// kept between runs as on a phone. .NET on Linux reads the Personal folder from XDG_DOCUMENTS_DIR.</summary>
         public static string FilesDirectory { get; set; } = Path.Combine(AppContext.BaseDirectory, "files");
 
+        /// <summary>Creates the app's [Application] class (or a plain Application) and runs its OnCreate.</summary>
         public static Application StartApplication()
         {
             WebRequest.RegisterPrefix("http://", new WebRequests());
@@ -195,7 +195,6 @@ namespace Android.App
         static int startId;
 
         public static Service FindService(Type type) => services.TryGetValue(type, out var s) ? s : null;
-        public static T GetService<T>() where T : Service => services.Values.OfType<T>().FirstOrDefault();
 
         static Type ResolveService(Intent intent)
         {

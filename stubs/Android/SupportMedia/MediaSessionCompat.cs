@@ -71,14 +71,6 @@ namespace Android.Support.V4.Media.Session
             if (callback != null) callback.Session = this;
         }
 
-        // A press of a media key, as a media-button intent delivers it: returns whether the callback handled it.
-        public bool DispatchMediaButton(Keycode code)
-        {
-            var intent = new Intent(Intent.ActionMediaButton);
-            intent.PutExtra(Intent.ExtraKeyEvent, new KeyEvent(KeyEventActions.Down, code));
-            return SessionCallback?.OnMediaButtonEvent(intent) ?? false;
-        }
-
         public void Release()
         {
             Active = false;
@@ -149,8 +141,6 @@ namespace Android.Support.V4.Media.Session
         public const long ActionSkipToPrevious = 16;
         public const long ActionSkipToNext = 32;
         public const long ActionPlayPause = 512;
-        public const int StateNone = 0;
-        public const int StateStopped = 1;
         public const int StatePaused = 2;
         public const int StatePlaying = 3;
 

@@ -109,8 +109,8 @@ namespace TALDANIA.Droid.ViewHolders.Channels
                 }));
             }
 
-            // The schedule icon is always hidden here, whatever the program data; the on-air badge
-            // shows while the program runs.
+            // The schedule icon and the on-air badge are always hidden here, whatever the program
+            // data.
             if (scheduleIcon != null)
             {
                 scheduleIcon.Visibility = ViewStates.Gone;
@@ -143,10 +143,7 @@ namespace TALDANIA.Droid.ViewHolders.Channels
 
             if (onAirStatus != null)
             {
-                DisposeBag.Add(program.Program.Subscribe(onAir =>
-                {
-                    onAirStatus.Visibility = onAir.StartTime <= DateTime.Now && DateTime.Now < onAir.EndTime ? ViewStates.Visible : ViewStates.Gone;
-                }));
+                onAirStatus.Visibility = ViewStates.Gone;
             }
         }
     }

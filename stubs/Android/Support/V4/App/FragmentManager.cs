@@ -28,7 +28,6 @@ namespace Android.Support.V4.App
 
         internal FragmentActivity Activity => parent != null ? parent.Activity : activity;
 
-        internal int BackStackCount => backStack.Count;
 
         public IList<Fragment> Fragments => new List<Fragment>(added);
 

@@ -59,6 +59,5 @@ namespace Android.Support.V4.View
 
         public void AddOnPageChangeListener(IOnPageChangeListener listener) => listeners.Add(listener);
 
-        public void ClearOnPageChangeListeners() => listeners.Clear();
     }
 }

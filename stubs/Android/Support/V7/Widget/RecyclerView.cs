@@ -45,12 +45,8 @@ namespace Android.Support.V7.Widget
 
         public void AddOnScrollListener(OnScrollListener listener) => scrollListeners.Add(listener);
 
-        /// <summary>All items are visible: scrolling only tells the scroll listeners.</summary>
-        public void ScrollToPosition(int position) => DispatchScrolled(0, 0);
-
-        public void ScrollBy(int x, int y) => DispatchScrolled(x, y);
-
-        /// <summary>For the device: the user scrolls down to the end of the list.</summary>
+        /// <summary>For the device: the user scrolls down to the end of the list (all items are visible, so scrolling
+        /// only tells the scroll listeners).</summary>
         public void ScrollToEnd() => DispatchScrolled(0, 1);
 
         void DispatchScrolled(int dx, int dy)
@@ -136,7 +132,6 @@ namespace Android.Support.V7.Widget
             /// <summary>The position it was last laid out at (-1 when not laid out).</summary>
             public int LayoutPosition { get; internal set; } = -1;
 
-            public int AdapterPosition => LayoutPosition;
 
             internal int ItemViewType;
         }
