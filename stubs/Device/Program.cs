@@ -20,7 +20,7 @@ namespace Emulator
             var api = Environment.GetEnvironmentVariable("TALDANIA_API");
             if (string.IsNullOrEmpty(api)) {
                 var backend = Backend.Start();
-                backend.Store.Mailed = (to, link) => Console.WriteLine($"Magic sign-in link for {to}: {link}");
+                backend.PrintMail();
                 api = backend.ApiAddress.ToString();
                 // The ad server's fixed host is reached through the backend stand-in, as http_proxy would.
                 HttpClient.DefaultProxy = new WebProxy(backend.BaseAddress);

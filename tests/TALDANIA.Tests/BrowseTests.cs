@@ -205,8 +205,8 @@ namespace TALDANIA.Tests
             App.Home();
         }
 
-        [Fact]
-        public void AuthorsTwitterHandleOpensTheirTwitterPage()
+        /// <summary>Opens the page of the second podcast's second host, and gives that author.</summary>
+        static AuthorData OpenSecondHost()
         {
             App.Home();
             Device.Tap("navigation_podcasts");
@@ -214,8 +214,15 @@ namespace TALDANIA.Tests
             Device.Tap("podcast_name", 1);
             App.Until(() => Device.Count("authorNameTextView") > 1);
             var author = catalogue.Authors.Single(a => a.Name.ToUpper() == Text("authorNameTextView", 1));
-            Assert.StartsWith("@", author.Twitter);
             Device.Tap("authorNameTextView", 1);
+            return author;
+        }
+
+        [Fact]
+        public void AuthorsTwitterHandleOpensTheirTwitterPage()
+        {
+            var author = OpenSecondHost();
+            Assert.StartsWith("@", author.Twitter);
             App.Until(() => Device.Find("twitter_social_button") != null);
             Device.Tap("twitter_social_button");
             Assert.Contains("https://twitter.com/" + author.Twitter.Substring(1), LastOpenedOutside());
@@ -225,15 +232,9 @@ namespace TALDANIA.Tests
         [Fact]
         public void ScrollingAnAuthorsStoriesLoadsTheNextPageWithoutRepeatsAndStopsAtTheEnd()
         {
-            App.Home();
-            Device.Tap("navigation_podcasts");
-            App.Until(() => Device.Count("podcast_name") > 1);
-            Device.Tap("podcast_name", 1);
-            App.Until(() => Device.Count("authorNameTextView") > 1);
-            var author = catalogue.Authors.Single(a => a.Name.ToUpper() == Text("authorNameTextView", 1));
+            var author = OpenSecondHost();
             var expected = Headlines(s => s.AuthorIds.Contains(author.Id));
             Assert.Equal(21, expected.Length);
-            Device.Tap("authorNameTextView", 1);
             App.Until(() => Device.Find("authorDetailSeeMoreButton") != null);
             Device.Tap("authorDetailSeeMoreButton");
 
