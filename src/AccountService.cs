@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Net.Http;
 using System.Reactive.Linq;
 using System.Collections.Generic;
@@ -165,8 +166,8 @@ namespace TALDANIA
             var path = $"listeners/me/story_progress";
 
             var requestContent = new JsonObject();
-            // The percentage is sent as a culture-formatted string, not as a JSON number.
-            requestContent.Add("percent_played", position.ToString());
+            // The percentage is sent as a string in the invariant culture, not as a JSON number.
+            requestContent.Add("percent_played", position.ToString(CultureInfo.InvariantCulture));
             requestContent.Add("story_id", storyId);
 
             return HttpPutRequest(path, requestContent).Select(content => {
@@ -272,8 +273,8 @@ namespace TALDANIA
         {
             var query = $"listeners/me/notification_tokens";
             return DeviceService.RegisterForNotifications().Select((token) => {
-                // The flag is set before the PUT completes, so a failed PUT still blocks any later
-                // registration in this instance.
+                // The flag is set once the PUT succeeds, so a failed PUT leaves a later
+                // registration in this instance free to try again.
                 if (token != null && !didRegisterForRemoteNotifications)
                 {
                     var appEnv = "production";
@@ -283,8 +284,8 @@ namespace TALDANIA
                     requestContent.Add("device_token", token);
                     requestContent.Add("app_environment", appEnv);
 
-                    didRegisterForRemoteNotifications = true;
                     return HttpPutRequest(query, requestContent).Select((content) => {
+                        didRegisterForRemoteNotifications = true;
                         return true;
                     });
                 }

@@ -140,11 +140,15 @@ public class AuthenticatedHttpService
 				{
 			        if (authentication.Length > 0)
 					{
-						// DefaultRequestHeaders.Add appends, so each emission with a token adds
-						// another copy of these platform headers.
-						HttpClient.DefaultRequestHeaders.Add("x-platform", "app");
-						HttpClient.DefaultRequestHeaders.Add("x-platform-os", "Android");
-						HttpClient.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue(AuthHeaderKey, authentication);
+						// DefaultRequestHeaders.Add appends, so the platform headers are added once, and
+						// the shared client is changed only when the token differs from its header.
+						if (!HttpClient.DefaultRequestHeaders.Contains("x-platform"))
+						{
+							HttpClient.DefaultRequestHeaders.Add("x-platform", "app");
+							HttpClient.DefaultRequestHeaders.Add("x-platform-os", "Android");
+						}
+						if (HttpClient.DefaultRequestHeaders.Authorization?.Parameter != authentication)
+							HttpClient.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue(AuthHeaderKey, authentication);
 						return true;
 					}
 					HttpClient.DefaultRequestHeaders.Authorization = null;
@@ -212,12 +216,12 @@ public class AuthenticatedHttpService
 				        content.Headers.ContentType = new MediaTypeHeaderValue("image/jpeg");
 				        return Observable.FromAsync(() => HttpClient.PostAsync(requestUri, content));
 				    }catch(Exception e){
-				        var message = e.Message;
+				        return Observable.Throw<HttpResponseMessage>(e);
 				    }
-				    return Observable.Empty<HttpResponseMessage>();
-				    
 				})
 				.Switch()
+				// A failed post closes the stream here; a response closes it below.
+				.Do(_ => { }, error => stream?.Close())
 				.Select(response => {
 				    // The stream is closed after the response arrives, because it must stay open
 				    // while the client reads it.

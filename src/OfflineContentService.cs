@@ -93,13 +93,14 @@ namespace TALDANIA
                         // sees them in the order they happened.
                         var cachedEvents = CachedPlaylistEvents(playlistName);
                         var i = cachedEvents.Concat(events).ToList();
-                        return AccountService.SyncPlaylistEvents(playlistName, i).Select(did => {
+                        return AccountService.SyncPlaylistEvents(playlistName, i).Catch(Observable.Return(false)).Select(did => {
                             // The cache is cleared only after the server confirms; on failure the
-                            // cached events stay for the next try, but the current batch is not
-                            // added to them.
+                            // current batch is added to the cached events for the next try.
                             if(did) {
                                 var filename = GetPlaylistEventsFilename(playlistName);
                                 FileStore.DeleteFile(filename, SYNCRONIZING_KIND);
+                            } else {
+                                CachePlaylistEvents(playlistName, events);
                             }
                             return did;
                         });
@@ -363,10 +364,12 @@ namespace TALDANIA
             IObservable<bool> downloadObservable = Observable.FromAsync(() => {
                 Console.WriteLine(string.Format("Downloading story: {0}", downloadPath));
                 FileStore.CreatePath(FileStore.FilePathForKind(DOWNLOADING_KIND));
-                // The one shared WebClient handles a single transfer; a busy one is cancelled
-                // before the new file starts.
-                if (WebClient.IsBusy)
+                // A WebClient handles a single transfer and stays busy until a cancel completes,
+                // so a busy one is cancelled and a new one takes the new file.
+                if (WebClient.IsBusy) {
                     WebClient.CancelAsync();
+                    WebClient = new WebClient();
+                }
                 FileStore.DeleteFile(filename, DOWNLOADING_KIND);
                 DownloadingStory.OnNext(story);
                 return WebClient.DownloadFileTaskAsync(story.PrimaryAudio.Mp3Url, downloadPath);

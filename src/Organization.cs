@@ -9,7 +9,7 @@ namespace TALDANIA
             Organization result = new Organization {
                 Id = JsonHelper.ValueForKey(organization, "id") ?? 0, 
                 Name = JsonHelper.ValueForKey(organization, "name") ?? "",
-                Abbreviation = JsonHelper.ValueForKey(organization, "name") ?? "",
+                Abbreviation = JsonHelper.ValueForKey(organization, "abbreviation") ?? "",
                 Json = organization
             };
             return result;

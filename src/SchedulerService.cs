@@ -1,5 +1,6 @@
 using System;
 using System.Reactive.Concurrency;
+using Rx.Xamarin.Android.Core;
 
 namespace TALDANIA
 {
@@ -7,10 +8,9 @@ namespace TALDANIA
     public sealed class SchedulerService : ISchedulerService
     {
         /// <summary>
-        /// This is the current-thread scheduler and not the Android UI thread, so MainThread work
-        /// runs on whichever thread schedules it.
+        /// The Android UI thread, where views may be changed.
         /// </summary>
-        IScheduler MainThreadScheduler = Scheduler.CurrentThread;
+        IScheduler MainThreadScheduler = AndroidSchedulers.MainThread();
 
         public IScheduler MainThread() { return MainThreadScheduler; }
 

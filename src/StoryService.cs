@@ -165,8 +165,7 @@ namespace TALDANIA
             // and returns that same instance.
             var podcastCollection = new PodcastCollection() {Name = internalPodcasts ? "TALDANIA" : "Partners"};
 
-            // The page parameter is never sent, so the server's default page is always used.
-            var query = $"podcasts/prioritized?internal={internalPodcasts}&per_page={perPage}";
+            var query = $"podcasts/prioritized?internal={internalPodcasts}&page={page}&per_page={perPage}";
             return AccountService.HttpGetRequest(query).Select(content => {
                 var podcasts = new List<Podcast>();
                 var internalPodcastResults = JsonValue.Parse(content) as JsonArray;

@@ -72,7 +72,7 @@ namespace TALDANIA.ViewModel
         {
             get
             {
-                return Author.Value != null ? Author.Select(author => author.Name.ToUpper()) : Author.Select(author => author.Name.ToUpper());
+                return Author.Value != null ? Author.Select(author => author.Name.ToUpper()) : Observable.Empty<string>();
             }
         }
 
@@ -167,7 +167,7 @@ namespace TALDANIA.ViewModel
         {
             get
             {
-                return Author.Select(author => author.Image);
+                return Author.Where(author => author != null).Select(author => author.Image);
             }
         }
 

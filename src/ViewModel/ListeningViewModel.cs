@@ -154,10 +154,10 @@ namespace TALDANIA.ViewModel
 						Player.CurrentLength,
 						(position, length) => TimeSpan.FromSeconds(length.TotalSeconds * position))
 					.Select(positionTime => {
-						// From one hour on, "g" format is used, for example "1:02:03"; below that,
-						// minutes and seconds only.
+						// From one hour on, hours, minutes and seconds, for example "1:02:03"; below
+						// that, minutes and seconds only.
 						if (positionTime.Hours > 0) {
-							return positionTime.ToString("g");
+							return positionTime.ToString(@"h\:mm\:ss");
 						}
 						else {
 							return positionTime.ToString(@"m\:ss");
@@ -176,7 +176,7 @@ namespace TALDANIA.ViewModel
 						(position, length) => TimeSpan.FromSeconds(length.TotalSeconds * (1 - position)))
 					.Select(positionTime => {
 						if (positionTime.Hours > 0) {
-							return positionTime.ToString("g");
+							return positionTime.ToString(@"h\:mm\:ss");
 						}
 						else {
 							return positionTime.ToString(@"m\:ss");

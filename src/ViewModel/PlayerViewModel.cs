@@ -48,6 +48,7 @@ namespace TALDANIA.ViewModel
 	    private IDisposable PlayingAudioDisposable;
 
 	    private DisposeBag DisposeBag = new DisposeBag();
+	    private int TrackedAdPosition = -1;
 
 		public PlayerViewModel(IAudioPlayerService audioPlayerService, IOfflineContentService offlineContentService, IStoryService storyService, IAnalyticsService analytics, IAccountService account, IAdsService adsService)
 		{
@@ -168,11 +169,11 @@ namespace TALDANIA.ViewModel
                     // then 2.3, ceiling 3, so 30; 0.20 gives 20, and 0.0 gives 0.
                     var roundedPosition = (int) Math.Ceiling( (Math.Floor(position * 100) / 10)) * 10;
                     CurrentPosition.OnNext(position);
-                    if (PlayingAd.Value != null)
+                    if (PlayingAd.Value != null && roundedPosition != TrackedAdPosition)
                     { 
-                        // Runs on every position tick while an ad plays, so the same rounded value
-                        // is reported many times over. Each call also adds another subscription to
-                        // the bag for the life of this view model.
+                        // Each rounded value is reported once, when the position first reaches it,
+                        // rather than on every position tick.
+                        TrackedAdPosition = roundedPosition;
                         DisposeBag.Add(AdsService.TrackAd(PlayingAd.Value, roundedPosition).Subscribe());
                     }
                 }));

@@ -262,14 +262,14 @@ public partial class Store
         }
     }
 
-    /// <summary>The fraction arrives as a number or a culture-formatted string ("0.5", "0,5", "5E-08").</summary>
+    /// <summary>The fraction arrives as a number or a string ("0.5", "5E-08").</summary>
     public JsonObject SaveStoryProgress(string bearer, JsonObject body)
     {
         lock (gate)
         {
             var l = Me(bearer);
             int storyId = Int(body, "story_id") ?? 0;
-            var raw = Str(body, "percent_played")?.Replace(',', '.').Replace("∞", "Infinity");
+            var raw = Str(body, "percent_played")?.Replace("∞", "Infinity");
             if (!double.TryParse(raw, NumberStyles.Float, CultureInfo.InvariantCulture, out var value))
                 throw new ApiError(422, "percent_played is not a number.");
             value = double.IsNaN(value) ? 0 : Math.Clamp(value, 0, 1);

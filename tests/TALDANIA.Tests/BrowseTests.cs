@@ -54,6 +54,7 @@ namespace TALDANIA.Tests
             Device.Tap("navigation_podcasts");
             App.Until(() => Device.Count("podcast_name") > 0);
             Assert.Equal(PodcastNames(true), Texts("podcast_name"));
+            Assert.Equal(PodcastNames(true).Skip(2), App.Locator.StoryService.Podcasts(true, 1, 2).Take(1).Wait().Podcasts.Select(p => p.Name));
             Device.Tap("PARTNERS");
             App.Until(() => Texts("podcast_name").SequenceEqual(PodcastNames(false)));
             Device.Tap("TALDANIA");

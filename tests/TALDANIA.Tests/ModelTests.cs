@@ -11,7 +11,7 @@ namespace TALDANIA.Tests
         {
             var json = (JsonObject)JsonValue.Parse(@"{
                 ""id"": 7, ""title"": ""Flood"", ""excerpt"": ""Rivers rise"",
-                ""authors"": [{ ""id"": 3, ""name"": ""Ana"", ""organization"": { ""id"": 1, ""name"": ""TALDANIA"" } }],
+                ""authors"": [{ ""id"": 3, ""name"": ""Ana"", ""organization"": { ""id"": 1, ""name"": ""TALDANIA Radio"", ""abbreviation"": ""TALDANIA"" } }],
                 ""tags"": [{ ""id"": 4, ""name"": ""Weather"" }],
                 ""series"": [{ ""id"": 5, ""name"": ""Climate"" }],
                 ""podcasts"": [{ ""id"": 6, ""name"": ""Daily"" }],
@@ -24,7 +24,8 @@ namespace TALDANIA.Tests
 
             Assert.Equal(7, story.Id);
             Assert.Equal("Rivers rise", story.TeaserText);
-            Assert.Equal("TALDANIA", story.Authors.Single().Organization.Name);
+            Assert.Equal("TALDANIA Radio", story.Authors.Single().Organization.Name);
+            Assert.Equal("TALDANIA", story.Authors.Single().Organization.Abbreviation);
             Assert.Equal("Weather", story.Tags.Single().Name);
             Assert.Equal("Climate", story.Series.Single().Name);
             Assert.Equal("tap", story.Audios.Single().AdTag);

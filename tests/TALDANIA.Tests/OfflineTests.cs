@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using System.Reactive.Linq;
 using System.Reactive.Subjects;
+using System.Threading;
 using Android.App;
 using Android.Widget;
 using TALDANIA.Droid;
@@ -97,6 +98,20 @@ namespace TALDANIA.Tests
 
                     events.OnNext(new PlaylistEvent { EventAction = "remove", StoryId = 102 });
                     events.OnNext(new PlaylistEvent { EventAction = "remove", StoryId = 103 });
+                    App.Until(() => Ids()?.Length == 0);
+
+                    // The network drops before the app hears of it, so a batch fails to go out; it is
+                    // kept and sent ahead of the next one.
+                    fetched.OnNext(null);
+                    Platform.SetNetwork(Platform.Network.None);
+                    events.OnNext(new PlaylistEvent { EventAction = "add", StoryId = 104, Position = 0 });
+                    Thread.Sleep(2500);
+                    App.Device.SetNetwork("wifi");
+                    events.OnNext(new PlaylistEvent { EventAction = "add", StoryId = 105, Position = 0 });
+                    App.Until(() => Ids() != null);
+                    Assert.Equal(new[] { 105, 104 }, Ids());
+                    events.OnNext(new PlaylistEvent { EventAction = "remove", StoryId = 104 });
+                    events.OnNext(new PlaylistEvent { EventAction = "remove", StoryId = 105 });
                     App.Until(() => Ids()?.Length == 0);
                 }
             }

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Reactive.Linq;
 using Android.Views;
@@ -137,9 +138,13 @@ namespace TALDANIA.Tests
             Play(story);
             App.Home();
             App.Until(() => Player.CurrentPosition.Value > 0.2, 15);
+            // On a phone whose language writes a decimal comma.
+            var culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("de-DE");
             device.Tap("mplaypause_button");
             var paused = Player.CurrentPosition.Value;
             App.Until(() => Math.Abs(Get(App.Locator.AccountService.StoryProgress(story.Id)).CurrentProgress - paused) < 0.01);
+            CultureInfo.CurrentCulture = culture;
 
             Play(StoryOf(105));
             Play(story);
