@@ -152,14 +152,17 @@ namespace TALDANIA.Droid
 
                 if (!paused) {
                     Play();
+                } else {
+                    IsPlayingAudioSubject.OnNext(false);
                 }
 
                 // The same bag is returned to the subscriber, so unsubscribing stops and releases
-                // this player and its source.
+                // this player, its source and its handler thread.
                 DisposeBag.Add(Disposable.Create(() => {
                     exoPlayer.Stop();
                     exoPlayer.Release();
                     mediaSource.ReleaseSource();
+                    exoThread.Quit();
                 }));
 
                 CurrentAudioSubject?.OnNext(audio);
@@ -200,12 +203,15 @@ namespace TALDANIA.Droid
 
             if (!paused) {
                 Play();
+            } else {
+                IsPlayingAudioSubject.OnNext(false);
             }
 
             DisposeBag.Add(Disposable.Create(() => {
                 exoPlayer.Stop();
                 exoPlayer.Release();
                 mediaSource.ReleaseSource();
+                exoThread.Quit();
             }));
 
             CurrentAudioSubject.OnNext(null);
