@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Globalization;
+using System.IO;
 using System.Linq;
 using System.Reactive.Linq;
 using Android.Views;
@@ -178,6 +179,36 @@ namespace TALDANIA.Tests
             Assert.False(bar.DispatchTouch(new MotionEvent(MotionEventActions.Down, 0, 0)));
             Assert.Equal(1000, bar.Progress);
             App.Home();
+        }
+
+        /// <summary>The player's handler threads alive in this process, by the names the system lists.</summary>
+        static int ExoThreads() => Directory.GetDirectories("/proc/self/task").Count(task => {
+            try { return File.ReadAllText(task + "/comm") == "exoThread\n"; } catch (IOException) { return false; }
+        });
+
+        [Fact]
+        public void MiniPlayerResumesTheLiveStreamAfterOneAdAndOnlyTheStreamKeepsAThread()
+        {
+            var device = App.Device;
+            App.Home();
+            Player.PlayChannel(prerollAd: false);
+            App.Until(() => Get(Player.IsPlaying));
+            // Home stops and starts again under the queue screen.
+            device.Tap("expandplayer_button");
+            App.Home();
+            device.Tap("mplaypause_button");
+            App.Until(() => !Get(Player.IsPlaying));
+
+            // One tap asks for one pre-roll ad.
+            int Impressions() => App.Backend.TrackingHits.Count(url => url.Contains("ev=impression"));
+            var impressions = Impressions();
+            device.Tap("mplaypause_button");
+            App.Until(() => Player.PlayingAd.Value != null);
+            App.Home();
+            App.Until(() => Player.PlayingChannel.Value && Get(Player.IsPlaying));
+            Assert.Equal(impressions + 1, Impressions());
+            // Each audio played had its own handler thread; only the stream's is left.
+            App.Until(() => ExoThreads() == 1, 5);
         }
 
         [Fact]

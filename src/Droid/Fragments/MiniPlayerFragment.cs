@@ -11,6 +11,7 @@ using Android.Widget;
 using TALDANIA.ViewModel;
 using Rx.Xamarin.Android.Core;
 using TALDANIA.Droid.ViewHolders;
+using System.Reactive.Disposables;
 using System.Reactive.Linq;
 using ObservableExtensions = System.ObservableExtensions;
 
@@ -93,9 +94,9 @@ namespace TALDANIA.Droid.Fragments
                     })
                 );
 
-                // Handler is attached on every BindData, so after each stop and start one more
-                // handler runs per tap.
-                MiniPlayerViewHolder.PlayPauseButton.Click += delegate {
+                // Handler is attached on every BindData and detached when the bag is disposed, so
+                // one handler runs per tap after each stop and start.
+                EventHandler playPauseClick = delegate {
                     // Take(1) reads the current playing state once; the tap toggles based on that
                     // value and then completes.
                     DisposeBag.Add(Listening.Player.IsPlaying
@@ -116,6 +117,8 @@ namespace TALDANIA.Droid.Fragments
                         }
                     }));
                 };
+                MiniPlayerViewHolder.PlayPauseButton.Click += playPauseClick;
+                DisposeBag.Add(Disposable.Create(() => MiniPlayerViewHolder.PlayPauseButton.Click -= playPauseClick));
             }
 
             if(MiniPlayerViewHolder.CategoryTitle != null) {
@@ -138,12 +141,14 @@ namespace TALDANIA.Droid.Fragments
             }
 
             if (MiniPlayerViewHolder.ExpandPlayerButton != null) {
-                MiniPlayerViewHolder.ExpandPlayerButton.Click += delegate {
+                EventHandler expandClick = delegate {
                     var myQueueActivityIntent = new Intent(Context, typeof(Activities.MyQueueActivity));
                     myQueueActivityIntent.AddFlags(ActivityFlags.ReorderToFront);
                     StartActivity(myQueueActivityIntent);
                     Activity.OverridePendingTransition(Resource.Animation.push_up_in, Resource.Animation.no_animation);
                 }; 
+                MiniPlayerViewHolder.ExpandPlayerButton.Click += expandClick;
+                DisposeBag.Add(Disposable.Create(() => MiniPlayerViewHolder.ExpandPlayerButton.Click -= expandClick));
             }
 
             if (MiniPlayerViewHolder.ProgressBar != null) {
