@@ -136,8 +136,7 @@ namespace TALDANIA.Droid.Services
                      if (ad == null && story == null && !channel && newscast == null) return;
 
                      // The builder is shared and mutated in place, so keys from the previous item
-                     // stay unless they are overwritten. The channel and newscast branches also
-                     // set a title; the ad branch does not.
+                     // stay unless they are overwritten. Every branch sets a title.
                      var builder = new MediaNotificationBuilder(MediaMetadataBuilder, logo);
 
                      if (ad != null)
@@ -365,8 +364,9 @@ namespace TALDANIA.Droid.Services
                                 {
                                     // Toggle reads the player's current IsPlaying once and then
                                     // does the opposite. The subscription goes into the bag so it
-                                    // is disposed together with the player binding.
-                                    DisposeBag.Add(
+                                    // is disposed together with the player binding; before any
+                                    // player is bound there is neither, and the key does nothing.
+                                    DisposeBag?.Add(
                                         Player?.IsPlaying.Take(1).Subscribe(playing =>
                                         {
                                             if (playing)
@@ -508,6 +508,7 @@ namespace TALDANIA.Droid.Services
         {
             MediaMetadataBuilder.PutBitmap(MediaMetadataCompat.MetadataKeyArt, logo);
             MediaMetadataBuilder.PutString(MediaMetadataCompat.MetadataKeyArtist, ad.SponsorName);
+            MediaMetadataBuilder.PutString(MediaMetadataCompat.MetadataKeyTitle, ad.SponsorName);
             MediaMetadataBuilder.PutString(MediaMetadataCompat.MetadataKeyComposer, "");
             MediaMetadataBuilder.PutLong(MediaMetadataCompat.MetadataKeyDuration, (long)(ad.Audio.DurationInSeconds * 1000));
 
