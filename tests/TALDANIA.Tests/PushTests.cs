@@ -69,6 +69,10 @@ namespace TALDANIA.Tests
 
             App.Home();
             Platform.CancelNotification(Notifications().Single(n => n.Value.Text == "Pledge drive today").Key);
+
+            // With no text at all the notification still shows, with the app's name alone.
+            App.Device.Push(new RemoteMessage(new Dictionary<string, string> { ["story_id"] = "103" }));
+            Platform.CancelNotification(Notifications().Single(n => n.Value.Title == "TALDANIA" && n.Value.Text == null).Key);
         }
 
         [Fact]

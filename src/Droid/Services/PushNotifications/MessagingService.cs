@@ -31,7 +31,7 @@ namespace TALDANIA.Droid.Services.PushNotifications
                 .SetColor(ContextCompat.GetColor(ApplicationContext, Resource.Color.notification_color));
 
             // The text is taken from "default" when present, otherwise from "message". If neither
-            // key exists, the indexer throws.
+            // key exists, the notification has no text.
             if (message.Data.ContainsKey("default"))
             {
                 var text = message.Data["default"];
@@ -39,7 +39,7 @@ namespace TALDANIA.Droid.Services.PushNotifications
             }
             else
             {
-                var text = message.Data["message"];
+                message.Data.TryGetValue("message", out var text);
                 notificationBuilder.SetContentText(text);
             }
 
