@@ -19,6 +19,7 @@ namespace TALDANIA.Droid.Fragments.PlayerFragments
     {
         private RecyclerView favoritesRecycler;
         PlaylistViewModel favorites;
+        IDisposable contents;
         DisposeBag DisposeBag = new DisposeBag();
 
         public override void OnCreate(Bundle savedInstanceState)
@@ -43,8 +44,7 @@ namespace TALDANIA.Droid.Fragments.PlayerFragments
                 .Subscribe((PlaylistViewModel favorites) =>
                 {
                     // Each emission gives a new playlist, and BindData builds a fresh adapter for
-                    // it; the earlier Contents subscription stays in the bag until the view is
-                    // destroyed.
+                    // it and releases the earlier Contents subscription.
                     this.favorites = favorites;
                     BindData();
                 }));
@@ -72,7 +72,8 @@ namespace TALDANIA.Droid.Fragments.PlayerFragments
 
                 // Contents may emit off the UI thread, so adapter updates are moved onto the main
                 // thread.
-                DisposeBag.Add(
+                contents?.Dispose();
+                DisposeBag.Add(contents =
                     favorites.Contents
                           .ObserveOn(AndroidSchedulers.MainThread())
                           .Subscribe((System.Collections.Generic.IList<StoryViewModel> list) =>

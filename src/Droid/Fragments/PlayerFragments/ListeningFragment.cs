@@ -198,13 +198,15 @@ namespace TALDANIA.Droid.Fragments.PlayerFragments
                                                       listeningViewHolder.favoriteButton.SetImageResource(drawableId);
 
                                                       // Exactly one of the two handlers stays attached:
-                                                      // one is added and the other removed on each
-                                                      // emission, and removing a handler that is not
-                                                      // attached has no effect.
+                                                      // on each emission one is detached and added again
+                                                      // and the other removed, and removing a handler
+                                                      // that is not attached has no effect.
                                                       if (isInFavorites) {
+                                                          listeningViewHolder.favoriteButton.Click -= RemoveFromFavorites;
                                                           listeningViewHolder.favoriteButton.Click += RemoveFromFavorites;
                                                           listeningViewHolder.favoriteButton.Click -= AddToFavorites;
                                                       } else {
+                                                          listeningViewHolder.favoriteButton.Click -= AddToFavorites;
                                                           listeningViewHolder.favoriteButton.Click += AddToFavorites;
                                                           listeningViewHolder.favoriteButton.Click -= RemoveFromFavorites;
                                                       }
@@ -276,13 +278,16 @@ namespace TALDANIA.Droid.Fragments.PlayerFragments
                 var onTouchListener = new AudioScrubber(listeningViewHolder.playbackProgress, this);
                 listeningViewHolder.playbackProgress.SetOnDragListener(onTouchListener);
                 // Touch starts a drag on the bar only while the player reports the current item as
-                // seekable.
+                // seekable; detach-then-attach keeps a single handler across repeated emissions.
                 DisposeBag.Add(listening.Player.IsSeekable.ObserveOn(AndroidSchedulers.MainThread()).Subscribe(seekable => {
-                    if (seekable)
-                        listeningViewHolder.playbackProgress.Touch += PlaybackProgress_OnTouch;
-                    else
+                    if (seekable) {
                         listeningViewHolder.playbackProgress.Touch -= PlaybackProgress_OnTouch;
+                        listeningViewHolder.playbackProgress.Touch += PlaybackProgress_OnTouch;
+                    } else {
+                        listeningViewHolder.playbackProgress.Touch -= PlaybackProgress_OnTouch;
+                    }
                 }));
+                DisposeBag.Add(Disposable.Create(() => listeningViewHolder.playbackProgress.Touch -= PlaybackProgress_OnTouch));
             }
 
             if (listeningViewHolder.upNextRecycler != null) {
