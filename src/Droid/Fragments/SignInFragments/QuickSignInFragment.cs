@@ -139,7 +139,9 @@ namespace TALDANIA.Droid.Fragments.SignInFragments
                                  // and closes the whole activity, not just this screen.
                                  Toast.MakeText(Context, "Quick Sign-In link Requested!", ToastLength.Long).Show();
                                  (Context as SignInActivity).Finish();
-                             }));
+                             },
+                             // A failed request shows its message and leaves this screen open.
+                             ex => new SignInErrorAlertBuilder("Quick Sign-In Failed", ex.Message).Build(Context)));
         }
     }
 }
