@@ -41,8 +41,8 @@ namespace TALDANIA.Droid
 		}
 
 		/// <summary>
-		/// The parameterless constructor leaves story null, and BindStoryData dereferences it
-		/// without a check, so only this constructor yields a working fragment.
+		/// The parameterless constructor leaves story null, and BindStoryData then binds nothing,
+		/// so only this constructor yields a working fragment.
 		/// </summary>
 		public StoryDetailFragment(StoryViewModel storyViewModel)
 		{
@@ -80,6 +80,7 @@ namespace TALDANIA.Droid
 			// subscription and handler before binding again.
 			disposeBag?.Dispose();
 			disposeBag = new DisposeBag();
+			if (story == null) return;
 
 			if (viewHolder.storyHeadline != null)
 			{

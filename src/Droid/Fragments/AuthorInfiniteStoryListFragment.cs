@@ -87,6 +87,8 @@ namespace TALDANIA.Droid.Fragments
 		//======================================
 		void BindData()
 		{
+			// A fragment rebuilt through the blank constructor has no author, so nothing is listed.
+			if (author == null) return;
 			// Each emission is treated as the full list, not a delta, so its Count is the number
 			// of stories loaded in total.
 			DisposeBag.Add(author.Stories(fetchSubject)

@@ -33,7 +33,7 @@ namespace TALDANIA.Droid.Fragments
 
         /// <summary>
         /// The tag supplies the title, the story list and the share link; the empty constructor
-        /// leaves it null.
+        /// leaves it null, and then nothing is bound.
         /// </summary>
         public StoriesListFragment(TagViewModel tag) : base()
 		{
@@ -78,6 +78,7 @@ namespace TALDANIA.Droid.Fragments
 		{
 			// The bag is disposed but not replaced, so later Add calls go to the disposed bag.
 			DisposeBag?.Dispose();
+			if (tag == null) return;
 
             DisposeBag.Add(
                 tag.Name.ObserveOn(AndroidSchedulers.MainThread()).Subscribe(name => {

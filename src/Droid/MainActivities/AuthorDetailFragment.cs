@@ -54,7 +54,7 @@ namespace TALDANIA.Droid.MainActivities
         RelatedContentOnPageChange pageChangeListener;
 
         /// <summary>
-        /// The parameterless constructor leaves author null, so BindToAuthor would throw if the
+        /// The parameterless constructor leaves author null, so BindToAuthor binds nothing if the
         /// fragment is ever created this way and shown.
         /// </summary>
         public AuthorDetailFragment () { }
@@ -152,6 +152,7 @@ namespace TALDANIA.Droid.MainActivities
             // subscriptions or double-attached click handlers.
             authorDisposeBag?.Dispose();
             authorDisposeBag = new DisposeBag();
+            if (author == null) return;
 
             if (authorNameLabel != null)
             {

@@ -67,7 +67,7 @@ namespace TALDANIA.Droid.Fragments.AuthorRelatedTabBarFragments
             DisposeBag?.Dispose();
             DisposeBag = new DisposeBag();
 
-            if (storiesRecycler != null) {
+            if (storiesRecycler != null && author != null) {
                 DisposeBag.Add(author.Stories(pageLimit).Where(list => list != null)
                                  .ObserveOn(AndroidSchedulers.MainThread())
                                  .Subscribe(list => {

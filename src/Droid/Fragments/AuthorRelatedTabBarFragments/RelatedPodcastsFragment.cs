@@ -26,7 +26,7 @@ namespace TALDANIA.Droid.Fragments.AuthorRelatedTabBarFragments
 
         /// <summary>
         /// The author and pager are kept only in fields, so a fragment rebuilt through the empty
-        /// constructor has a null author and BindData would throw.
+        /// constructor has a null author and BindData binds nothing.
         /// </summary>
         public RelatedPodcastsFragment(AuthorViewModel author,
             Android.Support.V4.View.ViewPager viewPager)
@@ -67,6 +67,7 @@ namespace TALDANIA.Droid.Fragments.AuthorRelatedTabBarFragments
             // Disposing the old bag first keeps repeated calls to a single live subscription.
             DisposeBag?.Dispose();
             DisposeBag = new DisposeBag();
+            if (author == null) return;
 
             DisposeBag.Add(
                 author.Podcasts

@@ -27,7 +27,7 @@ namespace TALDANIA.Droid.Fragments.AuthorRelatedTabBarFragments
 
         /// <summary>
         /// As with the podcast tab, the author lives only in a field; the empty constructor leaves
-        /// it null and BindTags would fail.
+        /// it null and BindTags binds nothing.
         /// </summary>
         public RelatedTagsFragment(AuthorViewModel author, ViewPager viewPager)
         {
@@ -67,6 +67,7 @@ namespace TALDANIA.Droid.Fragments.AuthorRelatedTabBarFragments
             // Replacing the bag on each call keeps only one subscription to author.Tags alive.
             DisposeBag?.Dispose();
             DisposeBag = new DisposeBag();
+            if (author == null) return;
 
             DisposeBag.Add(
                 author.Tags

@@ -49,8 +49,8 @@ namespace TALDANIA.Droid.Fragments.MixTapeFragments
         }
 
         /// <summary>
-        /// The series must be set before the view is created, since binding dereferences it without
-        /// a null check.
+        /// The series must be set before the view is created; without it binding leaves the views
+        /// empty.
         /// </summary>
         public StoryCollectionDetailFragment(SeriesViewModel storyCollection)
         {
@@ -104,6 +104,7 @@ namespace TALDANIA.Droid.Fragments.MixTapeFragments
         {
             // Earlier bags are not disposed here; OnDestroyView is relied on to release them.
             DisposeBag = new DisposeBag();
+            if (storyCollection == null) return;
 
             if (storyCollectionTitle != null)
             {
