@@ -274,6 +274,13 @@ namespace TALDANIA.Tests
             Assert.Null(App.Device.Find("itemname"));
             Assert.Empty(App.Backend.Store.Subscriptions(token, "author"));
             Assert.Single(App.Backend.Store.Subscriptions(token, "podcast"));
+            // Once the tab is left, a change no longer reaches its views.
+            var authors = App.Device.Find<TextView>("subsHeaderType", 1);
+            App.Device.Tap("PREFERENCES");
+            App.Locator.Listener.SubscribeToTaxonomy("author", author.Id).Subscribe();
+            App.Until(() => App.Locator.Listener.SubscribedAuthorsList.Value.Count == 1);
+            App.Device.Wait(TimeSpan.FromMilliseconds(300));
+            Assert.Equal("0", authors.Text);
             SignOut();
         }
     }

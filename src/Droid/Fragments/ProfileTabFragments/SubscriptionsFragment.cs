@@ -25,8 +25,7 @@ namespace TALDANIA.Droid.Fragments.ProfileTabFragments
     public class SubscriptionsFragment : BaseFragment
     {
         /// <summary>
-        /// Replaced on each BindData; otherwise never disposed in this class, so its subscriptions
-        /// outlive the view.
+        /// Replaced on each BindData and disposed with the view.
         /// </summary>
         DisposeBag DisposeBag = new DisposeBag();
         TALDANIA.ViewModel.ListenerViewModel listener = ViewModelLocator.SharedInstance.Listener;
@@ -46,6 +45,12 @@ namespace TALDANIA.Droid.Fragments.ProfileTabFragments
             LocateViews(inflated);
             BindData();
             return inflated;
+        }
+
+        public override void OnDestroyView()
+        {
+            base.OnDestroyView();
+            DisposeBag?.Dispose();
         }
 
         private void LocateViews(View inflated)
