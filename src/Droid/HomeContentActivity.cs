@@ -252,6 +252,8 @@ namespace TALDANIA.Droid
 						notificationManager.Cancel(notificationId);
 					}
 				}
+				// The story opens once: a later OnStart must not push it again.
+				Intent.RemoveExtra(Android.Content.Intent.ExtraText);
 			}
 			else if (BagService.Instance().Item != null)
 			{

@@ -50,6 +50,11 @@ namespace TALDANIA.Tests
             App.Until(() => App.Device.Count("story_headline") > 0 && App.Device.Find<TextView>("story_headline").Text == story.Title);
             Assert.IsType<HomeContentActivity>(App.Device.TopActivity);
             Assert.DoesNotContain(Notifications(), n => n.Value.Text == "Breaking: transit");
+            // Coming back from another screen keeps the tab the user went to.
+            App.Device.Tap("navigation_podcasts");
+            App.Device.Tap("toolbar_my_queue");
+            App.Device.Back();
+            Assert.Equal("Podcasts", App.Device.Find<TextView>("toolbar_text_view").Text);
 
             App.Home();
         }

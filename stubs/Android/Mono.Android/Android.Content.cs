@@ -119,6 +119,7 @@ namespace Android.Content
         public string GetStringExtra(string name) => extras?.Get(name) as string;
         public int GetIntExtra(string name, int defaultValue) => extras?.Get(name) is int i ? i : defaultValue;
         public Java.Lang.Object GetParcelableExtra(string name) => extras?.Get(name) as Java.Lang.Object;
+        public void RemoveExtra(string name) => extras?.Values.Remove(name);
 
         public Intent SetAction(string action) { Action = action; return this; }
         public Intent SetType(string type) { Type = type; return this; }
