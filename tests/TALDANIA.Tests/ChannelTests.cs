@@ -45,6 +45,11 @@ namespace TALDANIA.Tests
             var opened = Platform.OpenedOutside.Count;
             device.Tap("channel_share_button");
             Assert.Equal(Android.Content.Intent.ActionSend, Platform.OpenedOutside.Skip(opened).Single().Action);
+            // Donate opens the page each time, as on coming back from the browser.
+            opened = Platform.OpenedOutside.Count;
+            device.Tap("donate_button");
+            device.Tap("donate_button");
+            Assert.Equal(2, Platform.OpenedOutside.Skip(opened).Count(intent => intent.Data?.ToString() == "https://taldania.org/donate"));
 
             var podcast = device.Find<TextView>("podcast_name", 1).Text;
             device.Tap("podcast_name", 1);

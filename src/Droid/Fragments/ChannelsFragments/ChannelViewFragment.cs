@@ -200,9 +200,6 @@ namespace TALDANIA.Droid.Fragments.ChannelsFragments
 
         void OnDonateClick(object sender ,EventArgs ea)
         {
-            // The handler detaches itself, so donate opens the browser only once per binding; a
-            // later rebind attaches it again.
-            headerViewHolder.donateButton.Click -= OnDonateClick;
             var url = "https://taldania.org/donate";
             var i = new Intent(Intent.ActionView);
             i.SetData(Android.Net.Uri.Parse(url));
