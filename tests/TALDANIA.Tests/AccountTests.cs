@@ -161,6 +161,11 @@ namespace TALDANIA.Tests
             Reloading(() => App.Device.Open(link));
             App.Until(() => App.Device.Find<TextView>("profileNameTextView")?.Text == "Quinn Test");
             Assert.Equal("Quick Sign-In successful!", LastToast());
+            // Coming back to that screen later does not use the link again.
+            App.Device.Tap("toolbar_my_queue");
+            App.Device.Back();
+            App.Device.Wait(TimeSpan.FromSeconds(1));
+            Assert.Equal("Quick Sign-In successful!", LastToast());
             App.Device.Open(link);
             App.Until(() => LastToast() == "Quick Sign-In failed!");
             Assert.Equal("Quinn", App.Locator.Account.CurrentUser.Value.FirstName);
