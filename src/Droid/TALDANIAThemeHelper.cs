@@ -44,7 +44,7 @@ namespace TALDANIA.Droid
         {
             if (instance == null)
             {
-                instance = new TALDANIAThemeHelper(context);
+                instance = new TALDANIAThemeHelper(context.ApplicationContext);
             }
             return instance;
         }

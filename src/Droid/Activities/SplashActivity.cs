@@ -44,6 +44,9 @@ namespace TALDANIA.Droid.Activities
         protected override void OnStart ()
         {
             base.OnStart ();
+            // A restart replaces the earlier subscriptions instead of adding to them.
+            this.DisposeBag?.Dispose();
+            this.DisposeBag = new DisposeBag();
             this.DisposeBag.Add(ViewModelLocator.SharedInstance.DeviceService.NetworkStatus.Subscribe (networkStatus => {
                 if (networkStatus == NetworkStatus.NotReachable)
                     Android.Widget.Toast.MakeText (this.ApplicationContext, "No internet Connection", ToastLength.Long).Show ();

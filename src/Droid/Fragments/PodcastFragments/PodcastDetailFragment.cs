@@ -193,6 +193,9 @@ namespace TALDANIA.Droid.Fragments.PodcastFragments
 					}
 				}));
 
+				// A toggle still pending at OnStop was disposed with the bag and never enabled the
+				// button again.
+				podcastSubscribeButton.Enabled = true;
 				// The handler is detached by the disposable below, tying its lifetime to the bag
 				// rather than to the view.
 				podcastSubscribeButton.Click += SubscribeClick;
