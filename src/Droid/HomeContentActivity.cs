@@ -54,7 +54,9 @@ namespace TALDANIA.Droid
 			SetUpActionBar();
 
 			isActive = true;
-			InitDefaultFragment();
+			// A story in ExtraText is opened by OnStart, which runs next, so it opens once.
+			if (Intent.Extras == null || !Intent.Extras.ContainsKey(Android.Content.Intent.ExtraText))
+				InitDefaultFragment();
             CheckTutorial();
 		}
 

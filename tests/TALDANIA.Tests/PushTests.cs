@@ -89,10 +89,14 @@ namespace TALDANIA.Tests
 
             var intent = new Intent(App.Device.Application, typeof(SplashActivity));
             intent.PutExtra(Intent.ExtraText, "102");
+            int mark; lock (FirebaseAnalytics.Logged) mark = FirebaseAnalytics.Logged.Count;
             App.Device.Launch(intent);
             Assert.DoesNotContain(Notifications(), n => n.Value.Title == "TALDANIA");
             App.Until(() => App.Device.TopActivity is HomeContentActivity && App.Device.Count("story_headline") > 0
                 && App.Device.Find<TextView>("story_headline").Text == story.Title);
+            // The story page opened once.
+            App.Device.Wait(TimeSpan.FromSeconds(1));
+            lock (FirebaseAnalytics.Logged) Assert.Single(FirebaseAnalytics.Logged.Skip(mark), e => e.Name == "view_item");
 
             App.Home();
         }
