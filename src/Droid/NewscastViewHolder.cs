@@ -25,7 +25,7 @@ namespace TALDANIA.Droid
 
 		/// <summary>
 		/// Everything bound in BindToNewsCast, including the play click handler, is held here so
-		/// the owner can dispose it when the cell is recycled.
+		/// the next bind can dispose it when the cell is recycled.
 		/// </summary>
 		public DisposeBag newscastDisposeBag;
 		NewscastViewModel newscastViewModel;
@@ -50,8 +50,9 @@ namespace TALDANIA.Droid
 
 		public void BindToNewsCast(NewscastViewModel latestNewscast)
 		{
-			// A new bag is created here without disposing the previous one. Earlier subscriptions
-			// and click handlers stay attached unless the owner disposed the bag first.
+			// The previous bag is disposed first, so earlier subscriptions and click handlers do
+			// not stay attached.
+			newscastDisposeBag?.Dispose();
 			newscastDisposeBag = new DisposeBag();
 
 			newscastViewModel = latestNewscast;

@@ -5,6 +5,7 @@ using System.Reactive.Linq;
 using Android.App;
 using Android.Webkit;
 using Android.Widget;
+using Firebase.Analytics;
 using TALDANIA.Droid;
 using TALDANIA.Droid.Activities;
 using TALDANIA.ViewModel;
@@ -62,9 +63,13 @@ namespace TALDANIA.Tests
             var opened = Platform.OpenedOutside.Last();
             Assert.Equal(Site + "donate", opened.Data.ToString());
 
+            int logged;
+            lock (FirebaseAnalytics.Logged) logged = FirebaseAnalytics.Logged.Count;
             device.Tap("newscast_play_pause_button");
             App.Until(() => Image("newscast_play_pause_button") == Resource.Drawable.ic_pause);
             Assert.Equal("TALDANIA Newscast", device.Find<TextView>("storytitle_text").Text);
+            // The card was bound again with each update of the list, and one tap still plays once.
+            lock (FirebaseAnalytics.Logged) Assert.Single(FirebaseAnalytics.Logged.Skip(logged), e => e.Name == "select_content");
             device.Tap("newscast_play_pause_button");
             App.Until(() => Image("newscast_play_pause_button") == Resource.Drawable.ic_play);
             Assert.False(Latest(App.Locator.Player.IsPlaying));
