@@ -92,6 +92,11 @@ namespace TALDANIA.Tests
             } finally {
                 announcements.AddRange(kept);
             }
+            // Back from My Queue, the same card takes the announcement and shows only its layout.
+            App.Device.Tap("toolbar_my_queue");
+            App.Device.Back();
+            App.Until(() => App.Device.Find("announcement_action_btn") != null);
+            Assert.Null(App.Device.Find("donate_action_btn"));
         }
 
         [Fact]

@@ -88,7 +88,11 @@ namespace TALDANIA.Droid.ViewHolders
             DisposeBag.Add(announcement.Type.Subscribe(type => {
                 // A "link" type uses the announcement layout; "breaking_news" and "announcement"
                 // both use the breaking-news layout; "donate" (the built-in card when the backend
-                // has no announcement) uses the donate layout. Any other value changes nothing.
+                // has no announcement) uses the donate layout. The layout an earlier bind showed is
+                // hidden first, and any other value shows none.
+                announcementLayout.Visibility = ViewStates.Gone;
+                breakingNewsLayout.Visibility = ViewStates.Gone;
+                donateLayout.Visibility = ViewStates.Gone;
                 if(type.Equals(urlLinkType))
                 {
                     announcementLayout.Visibility = ViewStates.Visible;
