@@ -83,8 +83,8 @@ namespace TALDANIA.Droid.ViewHolders
 
             announcement = avm;
 
-            // Each emitted type adds more subscriptions and another click handler to the same bag;
-            // they are only released on the next bind or on dispose.
+            // Each emitted type adds more subscriptions to the same bag, and the button keeps one
+            // click handler; they are only released on the next bind or on dispose.
             DisposeBag.Add(announcement.Type.Subscribe(type => {
                 // A "link" type uses the announcement layout; "breaking_news" and "announcement"
                 // both use the breaking-news layout; "donate" (the built-in card when the backend
@@ -107,6 +107,7 @@ namespace TALDANIA.Droid.ViewHolders
                 {
                     donateLayout.Visibility = ViewStates.Visible;
                     DisposeBag.Add(announcement.Text.Subscribe(text => donateText.Text = text));
+                    donateButton.Click -= WebLinkClick;
                     donateButton.Click += WebLinkClick;
                     DisposeBag.Add(System.Reactive.Disposables.Disposable.Create(() => donateButton.Click -= WebLinkClick));
                 }
@@ -134,25 +135,26 @@ namespace TALDANIA.Droid.ViewHolders
             if (announcementButton != null){
                 // Empty or null button labels are filtered out so the layout's default label
                 // stays.
-                announcement.ButtonText.Where(text=>!string.IsNullOrEmpty(text)).Subscribe(text =>
+                DisposeBag.Add(announcement.ButtonText.Where(text=>!string.IsNullOrEmpty(text)).Subscribe(text =>
                 {
                     announcementButton.Text = text;
-                });
+                }));
+                announcementButton.Click -= WebLinkClick;
+                announcementButton.Click += WebLinkClick;
+                DisposeBag.Add(
+                    System.Reactive.Disposables.Disposable.Create(() =>
+                    {
+                        announcementButton.Click -= WebLinkClick;
+                    })
+                );
             }
-            announcementButton.Click += WebLinkClick;
-            DisposeBag.Add(
-                System.Reactive.Disposables.Disposable.Create(() =>
-                {
-                    announcementButton.Click -= WebLinkClick;
-                })
-            );
         }   
 
         void WebLinkClick(object o, EventArgs ea)
         {
-            // Each click adds a URL subscription to the bag; a null or empty URL shows a toast
-            // instead of starting an activity.
-            DisposeBag.Add(announcement.Url.Subscribe(url => {
+            // Each click reads the URL once (Take(1)); a null or empty URL shows a toast instead
+            // of starting an activity.
+            DisposeBag.Add(announcement.Url.Take(1).Subscribe(url => {
                 if(string.IsNullOrEmpty(url))
                 {
                     Android.Widget.Toast.MakeText(announcementButton.Context, "Something went wrong, please try again later!", ToastLength.Short).Show();
