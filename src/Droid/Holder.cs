@@ -203,6 +203,10 @@ namespace TALDANIA.Droid
             }
             if (this.PlayPause != null)
             {
+                // Each bind starts with the button, so a recycled row shows no spinner left by
+                // a tap on the story it showed before.
+                PlayProgress.Visibility = ViewStates.Gone;
+                PlayPause.Visibility = ViewStates.Visible;
                 var bagDisposable = story.IsPlaying()
                                          .ObserveOn(AndroidSchedulers.MainThread())
                                          .Select((playingStory) =>
@@ -215,10 +219,10 @@ namespace TALDANIA.Droid
                                          })
                                          .Subscribe((imageResource) =>
                                          {
-                                             // The progress bar is hidden only when the story is
-                                             // playing, because that is when the request started
-                                             // by PlayClick has taken effect. A play icon leaves
-                                             // whatever visibility PlayClick set.
+                                             // After the bind, the progress bar is hidden only
+                                             // when the story is playing, because that is when the
+                                             // request started by PlayClick has taken effect. A
+                                             // play icon leaves whatever visibility PlayClick set.
                                              if (imageResource == Resource.Drawable.button_yellow_pause)
                                              {
                                                  PlayProgress.Visibility = ViewStates.Gone;

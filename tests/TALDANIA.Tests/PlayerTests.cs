@@ -234,6 +234,24 @@ namespace TALDANIA.Tests
         }
 
         [Fact]
+        public void ARowMovedToAnotherStoryWhileAnAdPlaysShowsItsPlayButton()
+        {
+            var device = App.Device;
+            App.Home();
+            ClearQueue();
+            Queue(107, 109, 108);
+            device.Tap("toolbar_my_queue");
+            App.Until(() => device.Count("story_headline_small") == 3);
+            // 109 plays after an ad; removing 107 meanwhile moves the row that showed 109 to 108.
+            device.Tap("story_play", 1);
+            device.Tap("story_toggleQueue", 0);
+            App.Until(() => Queue().SequenceEqual(new[] { 109, 108 }) && device.Count("story_headline_small") == 2);
+            Assert.Equal(2, device.Count("story_play"));
+            App.Home();
+            Done();
+        }
+
+        [Fact]
         public void FavouriteToggleListsTheStoryAndClearHistoryEmptiesIt()
         {
             var device = App.Device;

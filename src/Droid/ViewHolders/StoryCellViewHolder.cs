@@ -147,6 +147,10 @@ namespace TALDANIA.Droid.ViewHolders
 
             if (playPauseButton != null)
             {
+                // Each bind starts with the button, so a recycled row shows no spinner left by a
+                // tap on the story it showed before.
+                playProgress.Visibility = ViewStates.Gone;
+                playPauseButton.Visibility = ViewStates.Visible;
                 DisposeBag.Add(
                     story.IsPlaying()
                         .ObserveOn(AndroidSchedulers.MainThread())
@@ -154,7 +158,8 @@ namespace TALDANIA.Droid.ViewHolders
                            {
                                var playPauseImage = isPlaying ? Resource.Drawable.button_audio_pause : Resource.Drawable.button_audio_play;
                                // The spinner shown by PlayPauseClick is hidden once playback
-                               // actually starts; a false value leaves the visibility untouched.
+                               // actually starts; a false value leaves the visibility untouched
+                               // until the next bind.
                                if (isPlaying)
                                {
                                    playProgress.Visibility = ViewStates.Gone;
