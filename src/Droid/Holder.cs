@@ -104,17 +104,17 @@ namespace TALDANIA.Droid
         }
 
         /// <summary>
-        /// The base class is disposed first. Only an explicit dispose clears the story and ends the
-        /// subscriptions.
+        /// The base class is disposed last, since the bag still detaches handlers from the item
+        /// view. Only an explicit dispose clears the story and ends the subscriptions.
         /// </summary>
         protected override void Dispose(bool disposing)
         {
-            base.Dispose(disposing);
             if (disposing)
             {
                 story = null;
                 this.DisposeBag?.Dispose();
             }
+            base.Dispose(disposing);
         }
 
         /// <summary>
