@@ -46,13 +46,17 @@ namespace TALDANIA.Droid.ViewHolders.Profile
             this.collection = collection;
 
             itemTitle.Text = collection.Name;
+            // A call still pending for the earlier bind went with the old bag, so the button is
+            // enabled again here.
+            unsubscribeButton.Enabled = true;
             unsubscribeButton.Click += UnsubscribeButton_Click;
             DisposeBag.Add(Disposable.Create(() => unsubscribeButton.Click -= UnsubscribeButton_Click));
         }
 
         private void UnsubscribeButton_Click(object sender, EventArgs e)
 		{
-			// Disabled until the unsubscribe call emits; with a null collection it stays disabled.
+			// Disabled until the unsubscribe call emits or the row is bound again; with a null
+			// collection it stays disabled until then.
 			unsubscribeButton.Enabled = false;
 			if (collection != null)
 			{
