@@ -107,6 +107,19 @@ namespace TALDANIA.Droid.ViewHolders.Discover
                     author.Topics.Subscribe(topics => topicList.Text = topics)
                 );
             }
+            // The author's newest story is asked for as a page of one; the text is cleared first
+            // so a recycled card shows no story of the previous author.
+            if (mostRecentStory != null)
+            {
+                mostRecentStory.Text = "";
+                DisposeBag.Add(
+                    author.Stories(Observable.Return(1))
+                        .Where(stories => stories.Count > 0)
+                        .Select(stories => stories[0].TeaserTitle).Switch()
+                        .ObserveOn(AndroidSchedulers.MainThread())
+                        .Subscribe(title => mostRecentStory.Text = title)
+                );
+            }
         }
     }
 }
