@@ -44,6 +44,13 @@ namespace TALDANIA.Droid.ViewHolders
             LocateViews(itemView);
         }
 
+        protected override void Dispose(bool disposing)
+        {
+            base.Dispose(disposing);
+            if (disposing)
+                disposeBag?.Dispose();
+        }
+
         void LocateViews(View itemView)
         {
             collectionNameLabel = itemView.FindViewById<TextView>(Resource.Id.collectionNameLabel);

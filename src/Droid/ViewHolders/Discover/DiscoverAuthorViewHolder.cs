@@ -45,6 +45,13 @@ namespace TALDANIA.Droid.ViewHolders.Discover
             view.Click += (sender, e) => listener(LayoutPosition);
         }
 
+        protected override void Dispose(bool disposing)
+        {
+            base.Dispose(disposing);
+            if (disposing)
+                DisposeBag?.Dispose();
+        }
+
         public void ThemeViews()
         {
             TALDANIAThemeHelper helper = TALDANIAThemeHelper.GetInstance(context);
