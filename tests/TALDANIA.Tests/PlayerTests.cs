@@ -71,6 +71,9 @@ namespace TALDANIA.Tests
             var device = App.Device;
             App.Home();
             ClearQueue();
+            // Queueing and clearing another story gives each row its queue state once more.
+            Queue(119);
+            ClearQueue();
             App.Until(() => device.Count("story_toggleQueue") > 2);
             device.Tap("story_toggleQueue", 2);
             App.Until(() => Queue().Length == 1);
