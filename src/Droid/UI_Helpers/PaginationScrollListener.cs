@@ -11,10 +11,9 @@ namespace TALDANIA.Droid.UI_Helpers
         public event LoadMoreEventHandler LoadMoreEvent;
 
         /// <summary>
-        /// Starts true and nothing shown here sets it false, so the event can fire only once some
-        /// other code clears this flag.
+        /// Starts false, so the event fires once the last item is in view.
         /// </summary>
-        private bool isLoading = true;
+        private bool isLoading = false;
 
         private LinearLayoutManager layoutManager;
 
