@@ -250,7 +250,7 @@ namespace TALDANIA.Tests
             device.Tap("story_toggleQueue", 0);
             App.Until(() => Queue().SequenceEqual(new[] { 109, 108 }) && device.Count("story_headline_small") == 2);
             Assert.Equal(2, device.Count("story_play"));
-            App.Home();
+            App.Home();   // waits out the ad before Done pauses the player
             Done();
         }
 

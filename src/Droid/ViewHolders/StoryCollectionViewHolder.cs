@@ -46,9 +46,9 @@ namespace TALDANIA.Droid.ViewHolders
 
         protected override void Dispose(bool disposing)
         {
-            base.Dispose(disposing);
             if (disposing)
                 disposeBag?.Dispose();
+            base.Dispose(disposing);
         }
 
         void LocateViews(View itemView)

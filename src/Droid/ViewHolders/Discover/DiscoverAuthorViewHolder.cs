@@ -47,9 +47,9 @@ namespace TALDANIA.Droid.ViewHolders.Discover
 
         protected override void Dispose(bool disposing)
         {
-            base.Dispose(disposing);
             if (disposing)
                 DisposeBag?.Dispose();
+            base.Dispose(disposing);
         }
 
         public void ThemeViews()
