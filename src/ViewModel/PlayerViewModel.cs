@@ -25,6 +25,7 @@ namespace TALDANIA.ViewModel
         public IAnalyticsService AnalyticsService;
         public IAccountService AccountService;
         public IAdsService AdsService;
+        public ISchedulerService SchedulerService;
 
         public ListenerViewModel Listener;
 
@@ -50,7 +51,7 @@ namespace TALDANIA.ViewModel
 	    private DisposeBag DisposeBag = new DisposeBag();
 	    private int TrackedAdPosition = -1;
 
-		public PlayerViewModel(IAudioPlayerService audioPlayerService, IOfflineContentService offlineContentService, IStoryService storyService, IAnalyticsService analytics, IAccountService account, IAdsService adsService)
+		public PlayerViewModel(IAudioPlayerService audioPlayerService, IOfflineContentService offlineContentService, IStoryService storyService, IAnalyticsService analytics, IAccountService account, IAdsService adsService, ISchedulerService schedulerService)
 		{
 		    AudioPlayerService = audioPlayerService;
 		    StoryService = storyService;
@@ -58,6 +59,7 @@ namespace TALDANIA.ViewModel
             AnalyticsService = analytics;
             AccountService = account;
             AdsService = adsService;
+            SchedulerService = schedulerService;
 
             DisposeBag.Add(PlayingNewscast
 				.Where(arg => arg != null)
@@ -345,9 +347,11 @@ namespace TALDANIA.ViewModel
                     if (prerollAd)
                     {
                         // CombineLatest waits until both the saved progress and the ad lookup have
-                        // answered. A source that emits again would restart playback.
+                        // answered. A source that emits again would restart playback. The answer
+                        // is handled on the main thread, where My Queue changes the same playlists.
                         DisposeBag.Add(OfflineContentService.StoryProgress(story.Id)
                             .CombineLatest(AdsService.GetAd(adTag), (progress, ad) => new Tuple<StoryProgress, Ad>(progress, ad))
+                            .ObserveOn(SchedulerService.MainThread())
                             .Subscribe(tuple =>
                             {
                                 var progress = tuple.Item1;
@@ -371,6 +375,7 @@ namespace TALDANIA.ViewModel
                     else
                     {
                         DisposeBag.Add(OfflineContentService.StoryProgress(story.Id)
+                            .ObserveOn(SchedulerService.MainThread())
                             .Subscribe(progress =>
                             {
                                 PlayingStory.OnNext(story);
@@ -439,7 +444,7 @@ namespace TALDANIA.ViewModel
 				// loaded now and audio starts from it.
 				if (progress == null)
 				{
-                    DisposeBag.Add(OfflineContentService.StoryProgress(story.Id).Subscribe(progressMain =>
+                    DisposeBag.Add(OfflineContentService.StoryProgress(story.Id).ObserveOn(SchedulerService.MainThread()).Subscribe(progressMain =>
                     {
                         var audioMain = OfflineContentService.PrimaryAudioForStory(story);
                         PlayingStory.OnNext(story);

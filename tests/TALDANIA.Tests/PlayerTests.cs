@@ -113,6 +113,10 @@ namespace TALDANIA.Tests
         {
             App.Home();
             ClearQueue();
+            // History changes on the main thread, as My Queue's own events do: from a backend
+            // answer's thread the two could lock each other.
+            var threads = new List<int>();
+            using var historyEvents = App.Locator.Listener.HistoryEvents.Subscribe(_ => threads.Add(Environment.CurrentManagedThreadId));
             Queue(102, 103);
             Play(StoryOf(102));
             Assert.Equal(102, History()[0]);
@@ -130,6 +134,8 @@ namespace TALDANIA.Tests
             var history = History();
             Assert.Equal(new[] { 102, 103 }, history.Take(2));
             Assert.Single(history, id => id == 102);
+            Assert.NotEmpty(threads);
+            Assert.All(threads, id => Assert.Equal(Environment.CurrentManagedThreadId, id));
             Done();
         }
 
