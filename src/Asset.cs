@@ -17,7 +17,7 @@ namespace TALDANIA
         public float Ratio {
             // Width and height default to 1 when missing, so a missing size gives a ratio of 1 and
             // never divides by zero; an explicit height of 0 is not guarded.
-            get { return (float)Width / (float)Height; }
+            get { return (float)Width / Height; }
         }
 
         public static Asset FromJson(JsonObject image) {

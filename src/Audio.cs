@@ -25,15 +25,13 @@ namespace TALDANIA
         {
             // Missing keys default to 0, "0 sec", or empty strings. A value of the wrong JSON type
             // throws InvalidCastException.
-            var a = new Audio() {
+            return new Audio() {
                 DurationInSeconds = (int)(JsonHelper.ValueForKey(audio, "duration_seconds") ?? 0),
                 FormattedDuration = (string)(JsonHelper.ValueForKey(audio, "duration_humanized") ?? "0 sec"),
                 Mp3Url = (string)(JsonHelper.ValueForKey(audio, "original_mp3_url") ?? ""),
                 TapTag = (string)(JsonHelper.ValueForKey(audio, "tap_station_id") ?? ""),
                 IncludeAds = (bool)(JsonHelper.ValueForKey(audio, "include_ads") ?? false)
             };
-
-            return a;
         }
 
         public Audio CopyReplacingMp3Url(string mp3Url)

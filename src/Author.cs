@@ -19,7 +19,7 @@ public class Author {
             image = Asset.FromJson(imageJson);
         }
 
-        var obj = new Author {
+        return new Author {
             Id = (int)(author.ValueForKey("id") ?? 0),
             Name = (string)(author.ValueForKey("name") ?? ""),
             Bio = (string)(author.ValueForKey("description") ?? ""),
@@ -31,7 +31,6 @@ public class Author {
             Image = image,
             Organization = organization,
         };
-        return obj;
     }
 
     public int Id { get; set; }

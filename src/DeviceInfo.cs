@@ -8,10 +8,9 @@ namespace TALDANIA;
 public class DeviceInfo {
 
     public static DeviceInfo FromJson(JsonObject deviceInfo) {
-        var obj = new DeviceInfo {
+        return new DeviceInfo {
             
         };
-        return obj;
     }
 
     public string Identifier { get; set; }

@@ -82,15 +82,14 @@ namespace TALDANIA
             return QueuedStories.Select(queue => {
                 if (queue != null && queue.Count > 0)
                 {
-                    var head = queue.First();
-                    return head;
+                    return queue.First();
                 }
                 else
                 {
                     return null;
                 }
             }
-            ).DistinctUntilChanged(); ;
+            ).DistinctUntilChanged();
         }
 
         public IObservable<bool> AddStory(Story story, int position = -1)

@@ -33,8 +33,7 @@ namespace TALDANIA
 				{ "position", Position },
 				{ "story_id", StoryId }
 			};
-			var result = JsonConvert.SerializeObject(dictionary);
-			return result;
+			return JsonConvert.SerializeObject(dictionary);
 		}
     }
 }

@@ -1,4 +1,3 @@
-using Android.Media;
 using System.Json;
 using System.Collections.Generic;
 
@@ -23,9 +22,7 @@ namespace TALDANIA
         /// </summary>
         public static PodcastCollection FromJson(JsonObject podcastCollection)
         {
-            var pc = new PodcastCollection();
-
-            return pc;
+            return new PodcastCollection();
         }
     }
 }

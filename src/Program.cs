@@ -9,7 +9,7 @@ namespace TALDANIA;
 public class Program {
 
     public static Program FromJson(JsonObject program) {
-        var obj = new Program {
+        var result = new Program {
             Id = (int)(program.ValueForKey("id") ?? 0),
             Name = (string)(program.ValueForKey("name") ?? ""),
             Image = null,
@@ -19,10 +19,10 @@ public class Program {
         
         // Image stays null unless the key holds a JSON object.
         if (program.ValueForKey("image") is JsonObject imageJson) {
-            obj.Image = Asset.FromJson(imageJson);
+            result.Image = Asset.FromJson(imageJson);
         }
 
-        return obj;
+        return result;
     }
 
     public int Id { get; set; }

@@ -23,8 +23,8 @@ public class Series : Taxonomy {
         
         RecentStories = new List<Story>();
         if (obj.ValueForKey("stories") is JsonArray storiesJson) {
-            foreach (JsonValue x in storiesJson) {
-                Story story = Story.FromJson (x as JsonObject);
+            foreach (JsonValue storyJson in storiesJson) {
+                Story story = Story.FromJson (storyJson as JsonObject);
                 // Stories without primary audio are dropped.
                 if (story != null && story.PrimaryAudio != null) {
                     RecentStories.Add(story);

@@ -82,9 +82,9 @@ public class Story {
         }
 
         // Stays null if construction fails, so callers must null-check the result.
-        Story obj = null;
+        Story result = null;
         try {
-            obj = new Story {
+            result = new Story {
                 Id = (int)(story.ValueForKey("id") ?? 0),
                 Title = (string)(story.ValueForKey("title") ?? ""),
                 TeaserTitle = (string)(story.ValueForKey("teaser_title") ?? ""),
@@ -112,7 +112,7 @@ public class Story {
         } catch (Exception e) {
             WriteLine (e.Message);
         }
-        return obj;
+        return result;
     }
 
     /// <summary>
@@ -172,8 +172,8 @@ public class Story {
     /// </summary>
     public override bool Equals (object obj)
     {
-        Story obj2 = obj as Story;
-        if (obj2 != null && obj2.Id == this.Id) {
+        Story other = obj as Story;
+        if (other != null && other.Id == this.Id) {
             return true;
         }
         return false;

@@ -22,7 +22,7 @@ namespace TALDANIA
                 FurthestProgress = JsonHelper.ValueForKey(storyProgress, "farthest_percent_played") ?? 0.0
             };
             // UpdatedAt stays null when the key is absent and is written back as null.
-            result.UpdatedAt = JsonHelper.ValueForKey(storyProgress, "updated_at") ?? null;
+            result.UpdatedAt = JsonHelper.ValueForKey(storyProgress, "updated_at");
             return result;
         }
 
@@ -36,8 +36,7 @@ namespace TALDANIA
 				{ "farthest_percent_played", FurthestProgress },
                 { "updated_at", UpdatedAt }
             };
-            var result = JsonConvert.SerializeObject(dictionary);
-            return result;
+            return JsonConvert.SerializeObject(dictionary);
         }
     }
 }

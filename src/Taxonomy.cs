@@ -16,12 +16,11 @@ namespace TALDANIA
 		/// Both ids default only at the top level; a nested "taxonomy" object missing a numeric
 		/// field makes the cast throw.
 		/// </summary>
-		public static TaxonomySubscription FromJson(JsonObject tag)
+		public static TaxonomySubscription FromJson(JsonObject subscription)
 		{
 			var result = new TaxonomySubscription ();
-			result.Id = (int)(JsonHelper.ValueForKey (tag, "id") ?? 0);
-			var taxonomy = JsonHelper.ValueForKey (tag, "taxonomy") as JsonObject;
-			var taxonomyObject = taxonomy;
+			result.Id = (int)(JsonHelper.ValueForKey (subscription, "id") ?? 0);
+			var taxonomyObject = JsonHelper.ValueForKey (subscription, "taxonomy") as JsonObject;
 			if (taxonomyObject != null) {
 				result.TaxonomyId = (int)JsonHelper.ValueForKey (taxonomyObject, "id");
 				result.Name = (string)JsonHelper.ValueForKey (taxonomyObject, "name");

@@ -9,9 +9,9 @@ public class Token {
 
     public static Token FromJson(JsonObject token) {
         // Missing ids default to 0, while a missing "token" key throws.
-        int personId = token.ContainsKey("listener_id") ? (int)token["listener_id"] : 0;
+        int listenerId = token.ContainsKey("listener_id") ? (int)token["listener_id"] : 0;
         int userId = token.ContainsKey("user_id") ? (int)token["user_id"] : 0;
-        return new Token((string)token["token"], personId, userId);
+        return new Token((string)token["token"], listenerId, userId);
     }
 
     public Token(string token = null, int listenerId = 0, int userId = 0) {

@@ -7,9 +7,8 @@ namespace TALDANIA;
 /// </summary>
 public class User {
 
-    public static User FromJson(JsonObject user) {
-        var userJson = user;
-        var obj = new User {
+    public static User FromJson(JsonObject userJson) {
+        return new User {
             Id = (int)(userJson.ValueForKey("id") ?? 0),
             ListenerId = (int)((userJson.ValueForKey("listener") as JsonObject).ValueForKey("id") ?? 0),
             Email = (string)(userJson.ValueForKey("email") ?? ""),
@@ -18,7 +17,6 @@ public class User {
             FirstName = (string)(userJson.ValueForKey("first_name") ?? ""),
             LastName = (string)(userJson.ValueForKey("last_name") ?? ""),
         };
-        return obj;
     }
     
     public int Id { get; set; }

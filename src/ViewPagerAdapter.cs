@@ -35,7 +35,6 @@ class ViewPagerAdapter : FragmentPagerAdapter {
 
     public override ICharSequence GetPageTitleFormatted(int position) {
         // Wraps the .NET string in a Java String to satisfy ICharSequence.
-        var headerTitle = (ICharSequence)new String(fragmentTitleList[position]);
-        return headerTitle;
+        return new String(fragmentTitleList[position]);
     }
 }
