@@ -319,10 +319,10 @@ namespace TALDANIA
                     SignOut();
                     return CurrentListener();
                 }
-            }).Switch().Take(1).Catch(new Func<System.Exception, IObservable<Listener>>((Exception ex) => {
+            }).Switch().Take(1).Catch((Exception ex) => {
                 SignOut();
                 return CurrentListener();
-            }));
+            });
         }
     }
 }

@@ -79,8 +79,7 @@ public class AdsService : IAdsService
         {
 			return Observable.FromAsync (async () => 
 				{
-                    bool result = await ConfirmAdAsync(ad);
-                    return result;
+                    return await ConfirmAdAsync(ad);
                 });
         }
 
@@ -101,8 +100,7 @@ public class AdsService : IAdsService
         {
 			return Observable.FromAsync (async () => 
 				{
-                    bool result = await TrackAdAsync(ad, percentage);
-                    return result;
+                    return await TrackAdAsync(ad, percentage);
                 });
         }
 

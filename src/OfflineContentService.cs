@@ -92,8 +92,8 @@ namespace TALDANIA
                         // Events cached while offline go ahead of the new batch, so the server
                         // sees them in the order they happened.
                         var cachedEvents = CachedPlaylistEvents(playlistName);
-                        var i = cachedEvents.Concat(events).ToList();
-                        return AccountService.SyncPlaylistEvents(playlistName, i).Catch(Observable.Return(false)).Select(did => {
+                        var pendingEvents = cachedEvents.Concat(events).ToList();
+                        return AccountService.SyncPlaylistEvents(playlistName, pendingEvents).Catch(Observable.Return(false)).Select(did => {
                             // The cache is cleared only after the server confirms; on failure the
                             // current batch is added to the cached events for the next try.
                             if(did) {
@@ -432,8 +432,7 @@ namespace TALDANIA
             var filename = GetStoryProgressFilename(storyId);
             if(FileStore.FileExists(filename, STORY_PROGRESS_KIND)) {
                 JsonObject json = JsonValue.Parse(FileStore.ContentsOfFile(filename, STORY_PROGRESS_KIND)) as JsonObject;
-                StoryProgress progress = TALDANIA.StoryProgress.FromJson(json);
-                return progress;
+                return TALDANIA.StoryProgress.FromJson(json);
             } else {
                 return new StoryProgress { StoryId = storyId, CurrentProgress = 0 };
             }

@@ -149,10 +149,10 @@ namespace TALDANIA
             var query = $"series/latest";
             return AccountService.HttpGetRequest(query).Select(content => {
                 var series = new List<Series>();
-                var serieses = JsonValue.Parse(content) as JsonArray;
-                foreach (var s in serieses)
+                var results = JsonValue.Parse(content) as JsonArray;
+                foreach (var result in results)
                 {
-                    series.Add(TALDANIA.Series.FromJson(s as JsonObject));
+                    series.Add(TALDANIA.Series.FromJson(result as JsonObject));
                 }
                 return series;
             });
@@ -168,8 +168,8 @@ namespace TALDANIA
             var query = $"podcasts/prioritized?internal={internalPodcasts}&page={page}&per_page={perPage}";
             return AccountService.HttpGetRequest(query).Select(content => {
                 var podcasts = new List<Podcast>();
-                var internalPodcastResults = JsonValue.Parse(content) as JsonArray;
-                foreach (var podcast in internalPodcastResults)
+                var results = JsonValue.Parse(content) as JsonArray;
+                foreach (var podcast in results)
                 {
                     podcasts.Add(TALDANIA.Podcast.FromJson(podcast as JsonObject));
                 }
