@@ -64,7 +64,7 @@ namespace TALDANIA.ViewModel
                 // The null check runs when the property is read, not per emission. If Author is
                 // null at that moment, the stream completes empty even if an author is pushed
                 // later.
-                return Author.Value != null ? Author.Select(author => (int)author.Id) : Observable.Empty<int>();
+                return Author.Value != null ? Author.Select(author => author.Id) : Observable.Empty<int>();
             }
         }
 
@@ -181,9 +181,9 @@ namespace TALDANIA.ViewModel
                 {
                     List<PodcastViewModel> viewModels = new List<PodcastViewModel>();
 
-                    foreach (Podcast p in podcasts)
+                    foreach (Podcast podcast in podcasts)
                     {
-                        viewModels.Add(ViewModelLocator.ForPodcast(p));
+                        viewModels.Add(ViewModelLocator.ForPodcast(podcast));
                     }
 
                     return viewModels;
@@ -201,9 +201,9 @@ namespace TALDANIA.ViewModel
                 {
                     List<TagViewModel> viewModels = new List<TagViewModel>();
 
-                    foreach (Tag p in tags)
+                    foreach (Tag tag in tags)
                     {
-                        viewModels.Add(ViewModelLocator.ForTag(p));
+                        viewModels.Add(ViewModelLocator.ForTag(tag));
                     }
 
                     return viewModels;
@@ -228,9 +228,9 @@ namespace TALDANIA.ViewModel
                 return StoryService.StoriesForTerm("authors.id", Author.Value.Id, authorStories.Count, limit).Select((stories) =>
                 {
                     authorStories.AddRange(stories);
-                    foreach (Story o in stories)
+                    foreach (Story story in stories)
                     {
-                        viewModels.Add(ViewModelLocator.ForStory(o));
+                        viewModels.Add(ViewModelLocator.ForStory(story));
                     }
                     // The same growing list instance is emitted every time, not a copy.
                     return viewModels;

@@ -156,8 +156,7 @@ namespace TALDANIA.ViewModel
 
 		public TutorialSlidesViewModel TutorialSlides {
 			get {
-				var slides = ServiceLocator.Current.GetInstance<TutorialSlidesViewModel>();
-				return slides;
+				return ServiceLocator.Current.GetInstance<TutorialSlidesViewModel>();
 			}
 		}
 

@@ -29,9 +29,9 @@ namespace TALDANIA.ViewModel
 			return StoryService.Series()
 				.Select(seriesResults =>
 				{
-					foreach (Series o in seriesResults)
+					foreach (Series seriesItem in seriesResults)
 					{
-						series.Add(ViewModelLocator.ForSeries(o));
+						series.Add(ViewModelLocator.ForSeries(seriesItem));
 					}
 					SeriesList.OnNext(series);
 					return series;

@@ -110,8 +110,7 @@ namespace TALDANIA.ViewModel
 			{
 				// Setters mutate the current listener in place and throw if no listener has
 				// arrived yet; nothing is persisted until Save is called.
-				Listener listener = Listener.Value;
-				listener.PushBreakingNews = value;
+				Listener.Value.PushBreakingNews = value;
 			}
 		}
 
@@ -127,8 +126,7 @@ namespace TALDANIA.ViewModel
 			}
 			set
 			{
-				Listener listener = Listener.Value;
-				listener.PushAnnouncements = value;
+				Listener.Value.PushAnnouncements = value;
 			}
 		}
 		
@@ -144,8 +142,7 @@ namespace TALDANIA.ViewModel
 			}
 			set
 			{
-				Listener listener = Listener.Value;
-				listener.WifiDownloadsOnly = value;
+				Listener.Value.WifiDownloadsOnly = value;
 			}
 		}
 

@@ -11,8 +11,6 @@ using System.Linq;
 using Tuple = System.Tuple;
 using Object = System.Object;
 using Math = System.Math;
-using Android.OS;
-using System.Runtime.ConstrainedExecution;
 using GalaSoft.MvvmLight.Command;
 
 namespace TALDANIA.ViewModel
@@ -194,7 +192,7 @@ namespace TALDANIA.ViewModel
                         // Take(1) pins the story that was playing when the audio finished. The
                         // queue is still followed live, so the next head is taken after the
                         // removal.
-                        var storyObservable = PlayingStory
+                        return PlayingStory
                             .Take(1)
                             .CombineLatest(Listener.Listening, 
                                 (story, playlistQueue) =>
@@ -225,7 +223,6 @@ namespace TALDANIA.ViewModel
 		                            // queue. They pause and rewind to the start when they finish.
 		                            return Observable.Return((Story) null);
 		                        }).Switch();
-                        return storyObservable;
 		            })
                 .Switch()
                 .Subscribe(nextStory =>
@@ -266,7 +263,7 @@ namespace TALDANIA.ViewModel
                     PlayChannel(prerollAd:false);
                 });
             CurrentLength.OnNext(TimeSpan.FromSeconds(ad.Audio.DurationInSeconds));
-            CurrentPosition.OnNext((float)0);
+            CurrentPosition.OnNext(0f);
             PlayingAudio.OnNext(ad.Audio);
         }
 
@@ -287,7 +284,7 @@ namespace TALDANIA.ViewModel
                     PlayStory(story, prerollAd:false);
                 });
             CurrentLength.OnNext(TimeSpan.FromSeconds(ad.Audio.DurationInSeconds));
-            CurrentPosition.OnNext((float)0);
+            CurrentPosition.OnNext(0f);
             PlayingAudio.OnNext(ad.Audio); 
         }
 
@@ -415,7 +412,6 @@ namespace TALDANIA.ViewModel
 
 		public void Play()
 		{
-            var playingAd = PlayingAd.Value;
 		    var playingChannel = PlayingChannel.Value;
 			var story = PlayingStory.Value;
             var newscast = PlayingNewscast.Value;

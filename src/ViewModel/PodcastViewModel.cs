@@ -31,16 +31,16 @@ namespace TALDANIA.ViewModel
 
         public override IObservable<IList<StoryViewModel>> Stories(IObservable<int> fetchNextWithLimit)
         {
-            var newsStories = new List<Story>();
+            var podcastStories = new List<Story>();
             var viewModels = new List<StoryViewModel>();
             // Switch keeps only the newest request's results.
             return fetchNextWithLimit.Select((limit) =>
             {
                 // The offset is the number of stories already loaded, so each request continues
                 // after them; a limit of 20 after 40 loaded asks for stories 40 to 59.
-                return StoryService.StoriesForTerm("podcasts.id", Series.Value.Id, newsStories.Count, limit).Select((stories) =>
+                return StoryService.StoriesForTerm("podcasts.id", Series.Value.Id, podcastStories.Count, limit).Select((stories) =>
                 {
-                    newsStories.AddRange(stories);
+                    podcastStories.AddRange(stories);
                     foreach (var story in stories)
                     {
                         viewModels.Add(ViewModelLocator.ForStory(story));

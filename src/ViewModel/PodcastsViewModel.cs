@@ -40,17 +40,17 @@ namespace TALDANIA.ViewModel
 		{
 			// These lists live for the whole returned observable and accumulate every page, so the
 			// offset grows with each page (limit 10: offsets 0, 10, 20).
-			var affiliatePodcasts = new List<Podcast>();
+			var loadedPodcasts = new List<Podcast>();
 			var viewModels = new List<PodcastViewModel>();
 			var podcastSubscriptions =
 				AccountService.TaxonomySubscriptions("Podcast").Select(subscriptions =>
 					subscriptions.Select(arg => arg.TaxonomyId).ToList());
 			return fetchNextWithLimit
-				.Select(limit => podcastSubscriptions.CombineLatest(StoryService.Podcasts(internalOnly, affiliatePodcasts.Count, limit),
+				.Select(limit => podcastSubscriptions.CombineLatest(StoryService.Podcasts(internalOnly, loadedPodcasts.Count, limit),
 					(subscribed, podcastCollection) => {
 						// If the subscription list emits again, this runs again for the same page
 						// and appends its podcasts a second time.
-						affiliatePodcasts.AddRange(podcastCollection.Podcasts);
+						loadedPodcasts.AddRange(podcastCollection.Podcasts);
 
 						foreach (var p in podcastCollection.Podcasts)
 						{
@@ -63,7 +63,7 @@ namespace TALDANIA.ViewModel
 
 						// The emitted collection carries every podcast loaded so far, not just
 						// this page.
-						podcastCollection.Podcasts = affiliatePodcasts;
+						podcastCollection.Podcasts = loadedPodcasts;
 						var viewModelCollection = ViewModelLocator.ForPodcastCollection(
 							podcastCollection);
 						// Replaces the list the locator built from the podcasts with the

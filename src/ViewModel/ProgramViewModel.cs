@@ -1,6 +1,4 @@
 using System;
-using Android.Content;
-using Android.Preferences;
 using GalaSoft.MvvmLight;
 using System.Reactive.Linq;
 using System.Reactive.Subjects;

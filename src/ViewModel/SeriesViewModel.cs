@@ -147,7 +147,7 @@ namespace TALDANIA.ViewModel
         {
             // Both lists live for the life of the returned observable; a fresh call to Stories
             // starts paging again from offset zero.
-            List<Story> newsStories = new List<Story>();
+            List<Story> seriesStories = new List<Story>();
             List<StoryViewModel> viewModels = new List<StoryViewModel>();
 
             return fetchNextWithLimit.Select(limit =>
@@ -155,9 +155,9 @@ namespace TALDANIA.ViewModel
                 // The offset is read when the request is made, so a new limit arriving before the
                 // previous page lands asks again from the same offset, and Switch drops the older
                 // page.
-                return StoryService.StoriesForTerm("series.id", Series.Value.Id, newsStories.Count, limit).Select((stories) =>
+                return StoryService.StoriesForTerm("series.id", Series.Value.Id, seriesStories.Count, limit).Select((stories) =>
                 {
-                    newsStories.AddRange(stories);
+                    seriesStories.AddRange(stories);
 
                     foreach (var story in stories)
                     {

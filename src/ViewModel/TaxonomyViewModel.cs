@@ -81,8 +81,7 @@ namespace TALDANIA.ViewModel
                 return Taxonomy.Select(taxonomy =>
                 {
                     // For example, a name of "Jazz" gives "JAZZ STORIES ›".
-                    string title = taxonomy.Name.ToUpper() + " STORIES ›";
-                    return title;
+                    return taxonomy.Name.ToUpper() + " STORIES ›";
                 });
             }
         }
@@ -94,8 +93,7 @@ namespace TALDANIA.ViewModel
                 return Taxonomy.Select(taxonomy =>
                 {
                     // A new story view model is built from the featured story on each emission.
-                    StoryViewModel viewModel = ViewModelLocator.ForStory(taxonomy.FeaturedStory);
-                    return viewModel;
+                    return ViewModelLocator.ForStory(taxonomy.FeaturedStory);
                 });
             }
         }
@@ -114,9 +112,9 @@ namespace TALDANIA.ViewModel
                 return StoryService.StoriesForTerm(taxonomy.TaxonomyType, taxonomy.Id, collectionStories.Count, limit).Select((stories) =>
                 {
                     collectionStories.AddRange(stories);
-                    foreach (Story o in stories)
+                    foreach (Story story in stories)
                     {
-                        viewModels.Add(ViewModelLocator.ForStory(o));
+                        viewModels.Add(ViewModelLocator.ForStory(story));
                     }
                     return viewModels;
                 });
@@ -231,9 +229,9 @@ namespace TALDANIA.ViewModel
                 {
                     List<StoryViewModel> viewModels = new List<StoryViewModel>();
 
-                    foreach (Story p in stories)
+                    foreach (Story story in stories)
                     {
-                        viewModels.Add(ViewModelLocator.ForStory(p));
+                        viewModels.Add(ViewModelLocator.ForStory(story));
                     }
 
                     return viewModels;
