@@ -90,8 +90,7 @@ namespace TALDANIA.Droid
         RecyclerView.ViewHolder CreateLoadingFrame(ViewGroup parent)
         {
             var inflatedView = LayoutInflater.From(parent.Context).Inflate(Resource.Layout.holder_loading_frame, parent, false);
-            var loadingFrameViewHolder = new LoadingFrameViewHolder(inflatedView);
-            return loadingFrameViewHolder;
+            return new LoadingFrameViewHolder(inflatedView);
         }
 
         RecyclerView.ViewHolder CreateAnnouncement(ViewGroup parent)

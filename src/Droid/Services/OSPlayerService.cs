@@ -316,7 +316,7 @@ namespace TALDANIA.Droid.Services
 
             var description = mediaMetadata.Description;
 
-            var builder = new NotificationCompat.Builder(context, TALDANIAApp.ChannelId)
+            return new NotificationCompat.Builder(context, TALDANIAApp.ChannelId)
                 .SetSmallIcon(Resource.Drawable.ixsatro_notification_logo_white)
                 .SetColor(ContextCompat.GetColor(ApplicationContext, Resource.Color.notification_color))
                 .SetContentTitle(description.Title)
@@ -328,8 +328,6 @@ namespace TALDANIA.Droid.Services
                 .SetDeleteIntent(GetActionIntent(context, Keycode.MediaStop))
                 .SetVibrate(new long[0])
                 .SetOngoing(false);
-
-            return builder;
         }
 
         // Handles the media-button broadcasts built by GetActionIntent when they reach the

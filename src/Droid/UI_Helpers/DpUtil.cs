@@ -25,8 +25,7 @@ namespace TALDANIA.Droid.UI_Helpers
                 throw new Exception("Dp util not initialized");
             }
             // Converts with the screen density; 16 dp at density 2.0 gives 32 px.
-            float px = TypedValue.ApplyDimension(ComplexUnitType.Dip, dp, displayMetrics);
-            return px;
+            return TypedValue.ApplyDimension(ComplexUnitType.Dip, dp, displayMetrics);
         }
     }
 }
