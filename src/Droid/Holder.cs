@@ -209,9 +209,9 @@ namespace TALDANIA.Droid
                 PlayPause.Visibility = ViewStates.Visible;
                 var bagDisposable = story.IsPlaying()
                                          .ObserveOn(AndroidSchedulers.MainThread())
-                                         .Select((playingStory) =>
+                                         .Select((isPlaying) =>
                                          {
-                                             if (playingStory == true)
+                                             if (isPlaying == true)
                                              {
                                                 return Resource.Drawable.button_yellow_pause;
                                              }
@@ -332,9 +332,9 @@ namespace TALDANIA.Droid
             var bagAddition = this.story.IsPlaying()
                                         .ObserveOn(AndroidSchedulers.MainThread())
                                         .Take(1)
-                                        .Subscribe((playingStory) =>
+                                        .Subscribe((isPlaying) =>
                                         {
-                                            if (playingStory == true)
+                                            if (isPlaying == true)
                                             {
                                                 this.story.Pause();
                                             } else

@@ -138,17 +138,17 @@ namespace TALDANIA.Droid
             // Each tap hides the current overlay and shows the next one. The key is set to true
             // only on the last tap, so leaving partway through shows the tutorial again on the
             // next launch.
-            layout1.Click += (e, o) =>
+            layout1.Click += (sender, e) =>
             {
                 layout1.Visibility = ViewStates.Gone;
                 layout2.Visibility = ViewStates.Visible;
             };
-            layout2.Click += (e, o) =>
+            layout2.Click += (sender, e) =>
             {
                 layout2.Visibility = ViewStates.Gone;
                 layout3.Visibility = ViewStates.Visible;
             };
-            layout3.Click += (e, o) => {
+            layout3.Click += (sender, e) => {
                 layout3.Visibility = ViewStates.Gone;
                 ViewModelLocator.DeviceService.SetBool(tutorialKey, true);
             };
@@ -290,7 +290,7 @@ namespace TALDANIA.Droid
 			TALDANIAThemeHelper.GetInstance(this.ApplicationContext).ThemeTextView(
 				this.toolbarTextView, TALDANIAThemeHelper.TextStyle.ToolbarText);
 
-			this.toolbarMyQueue.Click += (e, o) =>
+			this.toolbarMyQueue.Click += (sender, e) =>
             {
                 this.OpenMyQueue();
             };

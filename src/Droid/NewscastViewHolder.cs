@@ -68,9 +68,9 @@ namespace TALDANIA.Droid
 			if (DateTimeLabel != null)
 			{
 				newscastDisposeBag.Add(
-				    newscastViewModel.PublishDateAndDuration.Subscribe(publishTime =>
+				    newscastViewModel.PublishDateAndDuration.Subscribe(dateAndDuration =>
 				{
-					DateTimeLabel.Text = publishTime;
+					DateTimeLabel.Text = dateAndDuration;
 				}));
 			}
 			if (UpdatedLabel != null)

@@ -45,8 +45,8 @@ namespace TALDANIA.Droid
                 case ViewType.Donate:
                     return CreateDonate(parent);
                 default:
-                    var inflatedView2 = LayoutInflater.From(parent.Context).Inflate(Resource.Layout.holder_loading_frame, parent, false);
-                    viewHolder = new LoadingFrameViewHolder(inflatedView2);
+                    var loadingView = LayoutInflater.From(parent.Context).Inflate(Resource.Layout.holder_loading_frame, parent, false);
+                    viewHolder = new LoadingFrameViewHolder(loadingView);
                     break;
             }
             return viewHolder;
@@ -98,8 +98,8 @@ namespace TALDANIA.Droid
 
         public void AddAll(IList<PodcastViewModel> itemList)
         {
-            foreach (var r in itemList) {
-                Add(r);
+            foreach (var podcast in itemList) {
+                Add(podcast);
             }
         }
 

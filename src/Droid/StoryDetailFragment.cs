@@ -511,7 +511,7 @@ namespace TALDANIA.Droid
 
 				// This lambda is never removed. Each emission of a non-empty distribution list
 				// adds another handler, and each one opens its own mail intent.
-				viewHolder.feedbackButton.Click += (object e, EventArgs o) =>
+				viewHolder.feedbackButton.Click += (object sender, EventArgs e) =>
 				{
 					var intent = new Intent(Intent.ActionSendto, Android.Net.Uri.FromParts("mailto", distributionList, null));
 					// Recipients come from splitting the list on commas. The unsplit string is
@@ -571,7 +571,7 @@ namespace TALDANIA.Droid
 									// again.
 									featuredButton.Id = Android.Views.View.GenerateViewId();
 
-									featuredButton.Click += (object e, EventArgs o) =>
+									featuredButton.Click += (object sender, EventArgs e) =>
 				{
 										if (HomeContentActivity.isActive)
 										{

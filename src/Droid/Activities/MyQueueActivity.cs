@@ -100,13 +100,13 @@ namespace TALDANIA.Droid.Activities
                 // hides it and stores the key so it never shows again.
                 tutorialLayout1.Visibility = ViewStates.Visible;
 
-                tutorialLayout1.Click += (object e, EventArgs o) =>
+                tutorialLayout1.Click += (object sender, EventArgs e) =>
                 {
                     tutorialLayout1.Visibility = ViewStates.Gone;
                     tutorialLayout2.Visibility = ViewStates.Visible;
                 };
 
-                tutorialLayout2.Click += (object e, EventArgs o) =>
+                tutorialLayout2.Click += (object sender, EventArgs e) =>
                 {
                     tutorialLayout2.Visibility = ViewStates.Gone;
                     locator.DeviceService.SetBool(tutorialKey, true);

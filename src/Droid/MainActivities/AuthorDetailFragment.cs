@@ -164,9 +164,9 @@ namespace TALDANIA.Droid.MainActivities
 
             if (authorJobTitleLabel != null)
             {
-                authorDisposeBag.Add(author.JobTitle.Subscribe((name) =>
+                authorDisposeBag.Add(author.JobTitle.Subscribe((jobTitle) =>
                 {
-                    authorJobTitleLabel.Text = name;
+                    authorJobTitleLabel.Text = jobTitle;
                 }));
             }
 

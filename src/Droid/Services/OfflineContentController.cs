@@ -75,8 +75,8 @@ namespace TALDANIA.Droid.Services
                                               .Select(story => history.RemoveStory(story.Story.Value))
                                               .Concat()))
                           .Concat()
-                          .Subscribe(obj =>{
-                              Console.WriteLine("True or False? History is History: {0}", obj);
+                          .Subscribe(removed =>{
+                              Console.WriteLine("True or False? History is History: {0}", removed);
             }, ex=> {
             }, () => {
                 Console.WriteLine("Oh no! History is Finished");

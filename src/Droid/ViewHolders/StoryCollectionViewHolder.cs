@@ -115,9 +115,9 @@ namespace TALDANIA.Droid.ViewHolders
                     collection.Description
                         .SubscribeOn(backgroundScheduler)
                         .ObserveOn(mainThreadScheduler)
-                        .Subscribe((title) =>
+                        .Subscribe((description) =>
                         {
-                            collectionDescriptionLabel.Text = title;
+                            collectionDescriptionLabel.Text = description;
                         })
                 );
             }
@@ -214,11 +214,11 @@ namespace TALDANIA.Droid.ViewHolders
                     .ObserveOn(mainThreadScheduler)
                     .Select(story => story.IsPlaying())
                     .Switch()
-                    .Subscribe((playingStory) =>
+                    .Subscribe((isPlaying) =>
                     {
                         // Selected state lets the button's drawable show pause while the featured
                         // story plays.
-                        playPauseFeaturedStoryButton.Selected = playingStory;
+                        playPauseFeaturedStoryButton.Selected = isPlaying;
                     })
                 );
             }

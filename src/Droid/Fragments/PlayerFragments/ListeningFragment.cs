@@ -275,8 +275,8 @@ namespace TALDANIA.Droid.Fragments.PlayerFragments
             }
 
             if (listeningViewHolder.playbackProgress != null) {
-                var onTouchListener = new AudioScrubber(listeningViewHolder.playbackProgress, this);
-                listeningViewHolder.playbackProgress.SetOnDragListener(onTouchListener);
+                var dragListener = new AudioScrubber(listeningViewHolder.playbackProgress, this);
+                listeningViewHolder.playbackProgress.SetOnDragListener(dragListener);
                 // Touch starts a drag on the bar only while the player reports the current item as
                 // seekable; detach-then-attach keeps a single handler across repeated emissions.
                 DisposeBag.Add(listening.Player.IsSeekable.ObserveOn(AndroidSchedulers.MainThread()).Subscribe(seekable => {

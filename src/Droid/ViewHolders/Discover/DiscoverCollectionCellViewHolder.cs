@@ -39,8 +39,8 @@ namespace TALDANIA.Droid.ViewHolders.Discover
             cellTitle = view.FindViewById<TextView>(Resource.Id.cell_title);
             cellDescription = view.FindViewById<TextView>(Resource.Id.cell_description);
             cellButton = view.FindViewById<Button>(Resource.Id.cell_button);
-            var featuredStory = view.FindViewById(Resource.Id.featured_story);
-            storyCellViewHolder = new StoryCellViewHolder(featuredStory, (int a) => StoryCellOnClick(a));
+            var featuredStoryView = view.FindViewById(Resource.Id.featured_story);
+            storyCellViewHolder = new StoryCellViewHolder(featuredStoryView, (int position) => StoryCellOnClick(position));
             storyCellViewHolder.ThemeViews();
             this.context = view.Context;
 
@@ -61,39 +61,39 @@ namespace TALDANIA.Droid.ViewHolders.Discover
         /// Rebinds a recycled cell: the previous bag is disposed first so subscriptions from the
         /// last story cannot write into these views.
         /// </summary>
-        public void BindData(SeriesViewModel story)
+        public void BindData(SeriesViewModel series)
         {
             DisposeBag?.Dispose();
             DisposeBag = new DisposeBag();
 
-            Log.Info("+TALDANIA", "story: " + (story == null));
+            Log.Info("+TALDANIA", "story: " + (series == null));
 
             // Image updates are moved to the main thread and dropped once the context can no
             // longer host a Glide load, such as a finished activity.
             if (cellImageView != null)
-                DisposeBag.Add(story.CoverImage.ObserveOn(AndroidSchedulers.MainThread()).Where(asset => ImageHelper.isValidGlideContext(context)).Subscribe(asset => {
+                DisposeBag.Add(series.CoverImage.ObserveOn(AndroidSchedulers.MainThread()).Where(asset => ImageHelper.isValidGlideContext(context)).Subscribe(asset => {
                     Glide.With(context).Load(ImageHelper.ImageUrlFromAsset(asset, 900, 600)).Apply(RequestOptions.PlaceholderOf(Resource.Drawable.TALDANIAGlyph)).Into(cellImageView);
-                })); ;
+                }));
 
             if (cellTitle != null)
-                DisposeBag.Add(story.Name.Subscribe(title => {
+                DisposeBag.Add(series.Name.Subscribe(title => {
                     cellTitle.Text = title;
                 }));
 
             if (cellDescription != null)
-                DisposeBag.Add(story.Description.Subscribe(description => {
+                DisposeBag.Add(series.Description.Subscribe(description => {
                     cellDescription.Text = description;
                 }));
 
             if (cellButton != null)
-                DisposeBag.Add(story.ButtonTitle.Subscribe(title => {
+                DisposeBag.Add(series.ButtonTitle.Subscribe(title => {
                     cellButton.Text = title;
                 }));
 
             // The featured story row starts hidden on every bind and is shown only when a non-null
             // featured story arrives, so a recycled cell never shows the last item's story.
             SafeViewManipulator.SetViewsGone(storyCellViewHolder.ItemView);
-            DisposeBag.Add(story.FeaturedStory
+            DisposeBag.Add(series.FeaturedStory
                 .Where(featured => featured != null)
                 .Subscribe(featured => {
                     this.featuredStory = featured;

@@ -148,9 +148,8 @@ namespace TALDANIA.Droid.ViewHolders.Profile
             {
                 // Null users are skipped, so signing out leaves the last name shown rather than
                 // clearing it.
-                DisposeBag.Add(account.CurrentUser.Where(arg => arg != null).Select(user => {
-                    var fullName = String.Format("{0} {1}", user.FirstName, user.LastName);
-                    return fullName;
+                DisposeBag.Add(account.CurrentUser.Where(user => user != null).Select(user => {
+                    return String.Format("{0} {1}", user.FirstName, user.LastName);
                 }).ObserveOn(AndroidSchedulers.MainThread()).Subscribe(fullName => profileName.Text = fullName));
             }
         }
