@@ -130,11 +130,11 @@ namespace TALDANIA.Droid
 
                 SimpleExoPlayer exoPlayer = ExoPlayerFactory.NewSimpleInstance(context.ApplicationContext, trackSelector);
                 ExtractorMediaSource mediaSource = new ExtractorMediaSource(Uri.Parse(audio.Mp3Url), dataSourceFactory, extractorsFactory, exoHandler, null);
-                var aa = new Com.Google.Android.Exoplayer2.Audio.AudioAttributes.Builder()
+                var audioAttributes = new Com.Google.Android.Exoplayer2.Audio.AudioAttributes.Builder()
                     .SetUsage((int)AudioUsageKind.Media)
                     .SetContentType((int)AudioContentType.Music)
                     .Build();
-                exoPlayer.AudioAttributes = aa;
+                exoPlayer.AudioAttributes = audioAttributes;
 
                 // The start seek is set before Prepare, using the same fraction rule as
                 // SeekToPosition, so playback begins at that offset.
@@ -192,11 +192,11 @@ namespace TALDANIA.Droid
 
             SimpleExoPlayer exoPlayer = ExoPlayerFactory.NewSimpleInstance(context.ApplicationContext, trackSelector);
             ExtractorMediaSource mediaSource = new ExtractorMediaSource(Uri.Parse(url), dataSourceFactory, extractorsFactory, exoHandler, null);
-            var aa = new Com.Google.Android.Exoplayer2.Audio.AudioAttributes.Builder()
+            var audioAttributes = new Com.Google.Android.Exoplayer2.Audio.AudioAttributes.Builder()
             .SetUsage((int)AudioUsageKind.Media)
             .SetContentType((int)AudioContentType.Music)
                 .Build();
-            exoPlayer.AudioAttributes = aa;
+            exoPlayer.AudioAttributes = audioAttributes;
             exoPlayer.Prepare(mediaSource);
 
             player.OnNext(exoPlayer);
@@ -271,7 +271,7 @@ namespace TALDANIA.Droid
             public void OnAudioFocusChange([GeneratedEnum] AudioFocus focusChange)
             {
                 if (Player.Value is IExoPlayer player) {
-                    switch ((AudioFocus) focusChange) {
+                    switch (focusChange) {
                         case AudioFocus.Gain:
                             if (IsPlayingAudio.Value) {
                                 player.PlayWhenReady = true;

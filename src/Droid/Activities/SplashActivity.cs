@@ -76,9 +76,9 @@ namespace TALDANIA.Droid.Activities
         {
             // The push payload arrives under the standard extra-text key and is copied so
             // ContinueToHome can pass it on.
-            if (this.Intent.Extras != null && this.Intent.Extras.ContainsKey("android.intent.extra.TEXT"))
+            if (this.Intent.Extras != null && this.Intent.Extras.ContainsKey(Intent.ExtraText))
             {
-                pushNotificationData = this.Intent.Extras.GetString("android.intent.extra.TEXT");
+                pushNotificationData = this.Intent.Extras.GetString(Intent.ExtraText);
             }
 
 			NotificationManagerCompat notificationManager = NotificationManagerCompat.From(this.ApplicationContext);
@@ -96,7 +96,7 @@ namespace TALDANIA.Droid.Activities
 
             if (!string.IsNullOrEmpty(pushNotificationData))
             {
-                intent.PutExtra("android.intent.extra.TEXT", pushNotificationData);
+                intent.PutExtra(Intent.ExtraText, pushNotificationData);
             }
 
             StartActivity(intent);

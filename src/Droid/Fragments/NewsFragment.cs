@@ -50,8 +50,7 @@ namespace TALDANIA.Droid.Fragments
 		public override View OnCreateView(LayoutInflater inflater, ViewGroup container,Bundle savedInstanceState)
 		{
             (Activity as HomeContentActivity).SetActionBarText("News");
-			var view = inflater.Inflate(Resource.Layout.fragment_stories,container,false);
-			return view;
+			return inflater.Inflate(Resource.Layout.fragment_stories,container,false);
 		}
 
 		public override void OnViewCreated(View view,Bundle savedInstanceState)

@@ -29,8 +29,7 @@ namespace TALDANIA.Droid.Fragments.ChannelsFragments
 
         public static ChannelViewFragment NewInstance()
         {
-            var frag1 = new ChannelViewFragment();
-            return frag1;
+            return new ChannelViewFragment();
         }
 
         public override View OnCreateView(LayoutInflater inflater, ViewGroup container, Bundle savedInstanceState)

@@ -75,12 +75,11 @@ namespace TALDANIA.Droid.Fragments.MixTapeFragments
                 disposeBag.Add(
                     discover.FetchSeries()
                         .ObserveOn(AndroidSchedulers.MainThread())
-                        .Subscribe((serieseses) =>
+                        .Subscribe((series) =>
                         {
                             // ToList gives a new mutable list, which UpdateAdapter needs because
                             // it inserts into it.
-                            List<SeriesViewModel> list = new List<SeriesViewModel>();
-                            list = serieseses.ToList();
+                            List<SeriesViewModel> list = series.ToList();
                             UpdateAdapter(list);
                         }));
 
@@ -88,12 +87,12 @@ namespace TALDANIA.Droid.Fragments.MixTapeFragments
             }
         }
 
-        public void UpdateAdapter(IList<SeriesViewModel> storyList)
+        public void UpdateAdapter(IList<SeriesViewModel> seriesList)
         {
             // Index 0 is a null placeholder ahead of the series, so the adapter must treat null as
             // a non-series row; for 4 series the list holds 5 items.
-            storyList.Insert(0, null);
-            adapter.UpdateList(storyList);
+            seriesList.Insert(0, null);
+            adapter.UpdateList(seriesList);
         }
     }
 }
