@@ -257,7 +257,7 @@ namespace TALDANIA.Tests
             App.Until(() => Queue().SequenceEqual(new[] { 109, 108 }) && device.Count("story_headline_small") == 2);
             Assert.Equal(2, device.Count("story_play"));
             // The ad may answer late: Home waits it out only once it has begun.
-            App.Until(() => App.Locator.Player.PlayingAd.Value != null || App.Locator.Player.PlayingStory.Value?.Id == 109);
+            App.Until(() => Player.PlayingAd.Value != null || Player.PlayingStory.Value?.Id == 109);
             App.Home();   // waits out the ad before Done pauses the player
             Done();
         }
